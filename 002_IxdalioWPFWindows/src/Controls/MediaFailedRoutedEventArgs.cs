@@ -1,0 +1,19 @@
+using System;
+using System.Windows;
+
+namespace Ixdalio.WPF.Windows.Controls
+{
+    /// <summary>
+    /// Carries the exception that caused a media failure along with the routed event.
+    /// </summary>
+    public class MediaFailedRoutedEventArgs : RoutedEventArgs
+    {
+        private Exception _e;
+        public MediaFailedRoutedEventArgs(RoutedEvent routedEvent, Exception e, object sender) : base(routedEvent, sender)
+        {
+            _e = e;
+        }
+
+        public Exception Exception { get { return (_e); } }
+    }
+}
