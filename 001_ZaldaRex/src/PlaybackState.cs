@@ -91,13 +91,5 @@ namespace ZaldaRex
     }
 
 
-    public enum PlaybackState
-    {
-        NoMedia = 0,
-        Playing,
-        Pausing,
-        Stopped
-    }
-
     
 }

@@ -8,7 +8,6 @@ using System.Windows.Forms.Integration;
 using System.Windows.Interop;
 using Ixdalio.WPF.Win32;
 using SHDocVw;
-using Ixdalio.WPF.Tracing;
 using System.Threading;
 using System.Windows.Threading;
 

@@ -53,7 +53,7 @@ namespace Ixdalio.WPF.Windows.IESupport
                 fullPath = favPath;
             fullPath = System.IO.Path.Combine(fullPath, fileName);
 
-            IPersistFile file = internetShortcut as IPersistFile;
+            Com.IPersistFile file = internetShortcut as Com.IPersistFile;
             file.Save(fullPath, true);
         }
 
