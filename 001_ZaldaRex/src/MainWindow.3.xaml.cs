@@ -17,11 +17,6 @@ using Ixdalio.WPF.Windows.MSSearchDB;
 using Ixdalio.WPF.Windows.Controls;
 using Ixdalio.WPF.Windows.PluginSupport;
 using Ixdalio.WPF.Win32;
-using Ixdalio.WPF.Win32.ShellViewExplorer;
-
-using MinimumSystemRequirements;
-
-using ORB;
 
 namespace ZaldaRex
 {
@@ -352,11 +347,6 @@ namespace ZaldaRex
       }
     }
 
-    enum GroupType { None, Directory, Year };
-    #region View State
-    enum ViewState { None, Photo, Web, Music, TV, Home, Video };
-    enum SubViewState { None, Orb, RecordedTV, TVToGo, Local, Removable };
-    #endregion
 
     private void _SubCategoriesList_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {

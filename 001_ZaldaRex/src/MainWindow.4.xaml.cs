@@ -11,16 +11,8 @@ using Microsoft.Win32;
 using Ixdalio.WPF.Windows;
 using Ixdalio.WPF.Windows.Controls;
 using Ixdalio.WPF.Windows.MSSearchDB;
-using WPFCommonUI.Controls;
-using WPFCommonUI.Podcasting;
-using WPFCommonUI.Streaming;
-using WPFCommonUI.Utility;
 using System.Windows.Threading;
-using WPFCommonUI.Tuner;
-using WPFCommonUI.Guide;
 using System.Windows.Media.Animation;
-using ehProxy;
-using ehDAL;
 
 namespace ZaldaRex
 {

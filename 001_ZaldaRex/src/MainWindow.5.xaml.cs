@@ -679,12 +679,12 @@ namespace ZaldaRex
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                c += value;
+                _UpdateCheckFinished += value;
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove
             {
-                c -= value;
+                _UpdateCheckFinished -= value;
             }
         }
 

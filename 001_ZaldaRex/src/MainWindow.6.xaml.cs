@@ -14,25 +14,22 @@ namespace ZaldaRex
     public partial class MainWindow : Window
     {
         /// <summary>
-        /// Raised with whether an update check succeeded and the URL it found; the meaning of each
-        /// argument is set by whoever raises it.
-        /// </summary>
-        public delegate void UpdateCheckFinishedHandler(bool result, string strUrl);
-
-        /// <summary>
         /// Top-level view the window is showing; None means no view is selected yet.
         /// </summary>
         private enum ViewState {None, Photo, Video, Music, Web, TV, Home};
-        /// <summary>
-        /// How the media list is grouped: photos by folder or year, audio by artist or album. None
-        /// leaves the list flat.
-        /// </summary>
-        private enum GroupType {None, PhotoFolder, PhotoYear, AudioArtist, AudioAlbum};
         /// <summary>
         /// Source of the items in the current view. Local is the indexed files on this PC, Orb is
         /// the remote sharing service, and Removable is attached drives.
         /// </summary>
         private enum SubViewState {None, Local, Orb, RecordedTV, TVToGo, Removable};
+        /// <summary>
+        /// Positions in the category list, in the order of MainCategories.
+        /// </summary>
+        private enum MainTab {Home, Web, Photos, Music, Video, TV};
+        /// <summary>
+        /// Position of the Orb entry in the sub-category list of the Photo and the Video view.
+        /// </summary>
+        private enum DiscoverSubTab {Photos = 1, Video = 2};
 
         #region -   Named layout elements   -
 

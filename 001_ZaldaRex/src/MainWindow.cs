@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ZaldaRex.Properties;
 using Ixdalio.WPF.Windows;
-using Ixdalio.WPF.Windows.Aggregation;
 using Ixdalio.WPF.Windows.MSSearchDB;
 using Ixdalio.WPF.Windows.PluginSupport;
 using Ixdalio.WPF.Win32;
@@ -15,7 +14,6 @@ using Microsoft.Win32;
 using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
-using MSTuneUtil = Ixdalio.TV.TunerTuneDataUtil;
 using System.Windows.Media.Imaging;
 
 namespace ZaldaRex

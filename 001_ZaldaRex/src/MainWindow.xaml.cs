@@ -37,14 +37,6 @@ namespace ZaldaRex
         private bool _ShowingFullScreenControls = false;
         private System.Windows.Point _PreviousMousePoint = new System.Windows.Point();
 
-        private enum GroupType
-        {
-            None,
-            Album,
-            Artist,
-            Directory
-        };
-
         private GroupType _ShowGroupType = GroupType.None;
         private string _ShowGroupKey = null;
         private int _SetItemPosition = -1;

@@ -16,8 +16,6 @@ using System.Windows.Threading;
 using Ixdalio;
 using Ixdalio.WPF.Windows;
 using Ixdalio.WPF.Windows.MSSearchDB;
-using Ixdalio.WPF.Windows.Format;
-using Ixdalio.WPF.Windows.Media;
 
 namespace ZaldaRex
 {

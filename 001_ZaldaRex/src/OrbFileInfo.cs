@@ -37,6 +37,7 @@ namespace ZaldaRex
 
     public enum DefaultIcon
     {
+        None = 0,
         Folder = 1,
         UnknownMusic = 2
     }

@@ -1,0 +1,45 @@
+// Stand-in for the TV tuner video control (MSVidCtlLib.MSVidCtl). There is no tuner: the control
+// keeps the tuned channel and whether it runs, and shows the channel number on black instead of
+// the picture.
+using System.Drawing;
+using System.Globalization;
+using System.Windows.Forms;
+
+namespace MSVidCtlLib
+{
+    public class MSVidCtl : Label
+    {
+        public MSVidCtl()
+        {
+            BackColor = Color.Black;
+            ForeColor = Color.White;
+            TextAlign = ContentAlignment.MiddleCenter;
+        }
+
+        public double Channel { get; private set; }
+        public bool IsRunning { get; private set; }
+
+        public void Tune(double channel)
+        {
+            Channel = channel;
+            Show();
+        }
+
+        public void Run()
+        {
+            IsRunning = true;
+            Show();
+        }
+
+        public void Stop()
+        {
+            IsRunning = false;
+            Show();
+        }
+
+        void Show()
+        {
+            Text = IsRunning ? Channel.ToString(CultureInfo.CurrentCulture) : string.Empty;
+        }
+    }
+}
