@@ -697,7 +697,7 @@ namespace ZaldaRex
         void _PlayBtn_Click(object sender, RoutedEventArgs e)
         {
 
-            if (_Player.PlayState != PlayState.Paused &&
+            if (_Player.PlayState != PlayState.Pausing &&
                 _TrackListing.Visibility == Visibility.Visible && _TrackListing.IsItemSelected)
             {
                 if (_Player.Source == null)

@@ -383,7 +383,7 @@ namespace ZaldaRex
             }
 
             _ItemsList3D.ItemTemplate = this.TryFindResource("FolderItem3DTemplate") as DataTemplate;
-            _ItemsList3D.ItemContentType = Ixdalio.WPF.Windows.Controls.ItemContentType.UserControl;
+            _ItemsList3D.ItemContentType = Ixdalio.WPF.Windows.Controls.ItemContentType.ContentTemplate;
 
             _FilesList.ItemTemplate = this.TryFindResource("FolderItemTemplate") as DataTemplate;
             _FolderBackBtn.Visibility = Visibility.Hidden;
@@ -423,7 +423,7 @@ namespace ZaldaRex
                 listView.SortDescriptions.Add(new SortDescription("PhotoDateTaken", ListSortDirection.Descending));
             }
             _ItemsList3D.ItemTemplate = this.TryFindResource("FolderItem3DTemplate") as DataTemplate;
-            _ItemsList3D.ItemContentType = Ixdalio.WPF.Windows.Controls.ItemContentType.UserControl;
+            _ItemsList3D.ItemContentType = Ixdalio.WPF.Windows.Controls.ItemContentType.ContentTemplate;
 
             _FilesList.ItemTemplate = this.TryFindResource("FolderItemTemplate") as DataTemplate;
             _FolderBackBtn.Visibility = Visibility.Hidden;
@@ -670,7 +670,7 @@ namespace ZaldaRex
                 listView.GroupDescriptions.Add(new FileItemGroupDescription("MusicAlbumArtist"));
             }
             _ItemsList3D.ItemTemplate = this.TryFindResource("FolderItem3DTemplate") as DataTemplate;
-            _ItemsList3D.ItemContentType = Ixdalio.WPF.Windows.Controls.ItemContentType.UserControl;
+            _ItemsList3D.ItemContentType = Ixdalio.WPF.Windows.Controls.ItemContentType.ContentTemplate;
 
             _FilesList.ItemTemplate = this.TryFindResource("FolderItemTemplate") as DataTemplate;
             _FolderBackBtn.Visibility = Visibility.Hidden;
@@ -702,7 +702,7 @@ namespace ZaldaRex
                 listView.GroupDescriptions.Add(new FileItemGroupDescription("MusicAlbumTitle"));
             }
             _ItemsList3D.ItemTemplate = this.TryFindResource("FolderItem3DTemplate") as DataTemplate;
-            _ItemsList3D.ItemContentType = Ixdalio.WPF.Windows.Controls.ItemContentType.UserControl;
+            _ItemsList3D.ItemContentType = Ixdalio.WPF.Windows.Controls.ItemContentType.ContentTemplate;
 
             _FilesList.ItemTemplate = this.TryFindResource("FolderItemTemplate") as DataTemplate;
             _FolderBackBtn.Visibility = Visibility.Hidden;
@@ -787,7 +787,7 @@ namespace ZaldaRex
             _ItemsList3D.RowCount = 1;
             _ItemsList3D.ItemsMesh = this.TryFindResource("CurvedMesh") as System.Windows.Media.Media3D.MeshGeometry3D;
             _ItemsList3D.ItemTemplate = this.TryFindResource("VideoPreviewItem3DTemplate") as DataTemplate;
-            _ItemsList3D.ItemContentType = ItemContentType.UserControl;
+            _ItemsList3D.ItemContentType = ItemContentType.ContentTemplate;
 
             _3DListScroller.LargeChange = 3;
 
@@ -823,7 +823,7 @@ namespace ZaldaRex
             _ItemsList3D.AfterLoadSelectedIndex = _ItemsList3D.RowCount * 3;
             _ItemsList3D.IsReflectingModels = _Tweaks.Photo3DReflection;
             _ItemsList3D.ItemTemplate = this.TryFindResource("Thumbnail3DDataTemplate") as DataTemplate;
-            _ItemsList3D.ItemContentType = ItemContentType.UserControl;
+            _ItemsList3D.ItemContentType = ItemContentType.ContentTemplate;
             // Detached here so the show methods below bind a fresh source.
             _ItemsList3D.ItemsSource = null;
 

@@ -43,7 +43,7 @@ namespace ZaldaRex
             _ItemsList3D.AfterLoadSelectedIndex = _ItemsList3D.RowCount * 3;
             _ItemsList3D.IsReflectingModels = _Tweaks.Photo3DReflection;
             _ItemsList3D.ItemTemplate = TryFindResource("FolderItem3DTemplate") as DataTemplate;
-            _ItemsList3D.ItemContentType = ItemContentType.EarlyBoundObject;
+            _ItemsList3D.ItemContentType = ItemContentType.ContentTemplate;
             // The source is cleared here and filled again by ShowAlbums or ShowArtists below.
             _ItemsList3D.ItemsSource = null;
 
@@ -634,7 +634,7 @@ namespace ZaldaRex
             {
                 case ViewState.Music:
                     bitmap = new BitmapImage(new Uri("pack://application:,,/Resources/MusicFileIcon.png"));
-                    items = _SearchDB.Query(new QueryOptions(FindKind.Music, bitmap, 100, QueryFlags.And, Settings.Default.MusicFileExts));
+                    items = _SearchDB.Query(new QueryOptions(FindKind.Audio, bitmap, 100, QueryFlags.And, Settings.Default.MusicFileExts));
                     _MusicView = new ListCollectionView(items);
                     break;
 
@@ -648,7 +648,7 @@ namespace ZaldaRex
                     }
                     else
                     {
-                        items = _SearchDB.Query(new QueryOptions(FindKind.MyRecordedTV, bitmap, 100, QueryFlags.And, Settings.Default.VideoFileExts));
+                        items = _SearchDB.Query(new QueryOptions(FindKind.RecordedTV, bitmap, 100, QueryFlags.And, Settings.Default.VideoFileExts));
                         _RecordedTVView = new ListCollectionView(items);
                     }
                     break;
@@ -659,12 +659,12 @@ namespace ZaldaRex
                     // view and the last query wins.
                     if (_SubViewState == SubViewState.Removable)
                     {
-                        items = _SearchDB.QueryRemovableDrives(new QueryOptions(FindKind.Photos, bitmap, 96, QueryFlags.And, Settings.Default.PhotoFileExts));
+                        items = _SearchDB.QueryRemovableDrives(new QueryOptions(FindKind.Photo, bitmap, 96, QueryFlags.And, Settings.Default.PhotoFileExts));
                         _PhotoView = new ListCollectionView(items);
                     }
                     else
                     {
-                        items = _SearchDB.Query(new QueryOptions(FindKind.Photos, bitmap, 96, QueryFlags.And, Settings.Default.PhotoFileExts));
+                        items = _SearchDB.Query(new QueryOptions(FindKind.Photo, bitmap, 96, QueryFlags.And, Settings.Default.PhotoFileExts));
                         _PhotoView = new ListCollectionView(items);
                     }
                     break;
