@@ -179,6 +179,7 @@ namespace ZaldaRex
             Orb.DefaultMusicIcon = new Uri("Resources/MusicFileIcon.png", UriKind.Relative);
             Orb.DefaultPhotoIcon = new Uri("Resources/PhotoFileIcon.png", UriKind.Relative);
             Orb.DefaultVideoIcon = new Uri("Resources/VideoFileIcon.png", UriKind.Relative);
+            Orb.OrbBaseUrl = Properties.Settings.Default.OrbServer;
 
             // Show disabled buttons as disabled
             ToolTipService.SetShowOnDisabled(_BackBtn, true);

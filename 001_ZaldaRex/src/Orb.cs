@@ -130,6 +130,10 @@ namespace ZaldaRex
             {
                 return Orb._OrbBaseUrl;
             }
+            set
+            {
+                Orb._OrbBaseUrl = value;
+            }
         }
 
         private System.Timers.Timer _KeepAliveTimer = null;

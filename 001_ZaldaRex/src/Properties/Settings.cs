@@ -105,6 +105,7 @@ namespace ZaldaRex.Properties
 		private String _SearchWebUrl;
 		private String _SearchWebName;
 		private String _HomeUrl;
+		private String _OrbServer;
 		private String _OSVersion;
 		private String _Version;
         private String _Build;
@@ -246,6 +247,16 @@ namespace ZaldaRex.Properties
 			catch
 			{
 				_HomeUrl = "";
+			}
+
+			try
+			{
+				_OrbServer = ((String)Microsoft.Win32.Registry.GetValue( ALE_REG_LOCATION,
+                    "OrbServer", "api.orb.com/orb" )) ?? "api.orb.com/orb";
+			}
+			catch
+			{
+				_OrbServer = "api.orb.com/orb";
 			}
 
 			try
@@ -452,6 +463,14 @@ namespace ZaldaRex.Properties
 		public string HomeUrl
 		{
 			get { return _HomeUrl; }
+		}
+
+		/// <summary>
+		/// Host and path of the Orb web service, e.g. "api.orb.com/orb".
+		/// </summary>
+		public string OrbServer
+		{
+			get { return _OrbServer; }
 		}
 
 		public string SearchWebName
