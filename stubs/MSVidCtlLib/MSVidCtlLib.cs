@@ -22,22 +22,22 @@ namespace MSVidCtlLib
         public void Tune(double channel)
         {
             Channel = channel;
-            Show();
+            ShowChannel();
         }
 
         public void Run()
         {
             IsRunning = true;
-            Show();
+            ShowChannel();
         }
 
         public void Stop()
         {
             IsRunning = false;
-            Show();
+            ShowChannel();
         }
 
-        void Show()
+        void ShowChannel()
         {
             Text = IsRunning ? Channel.ToString(CultureInfo.CurrentCulture) : string.Empty;
         }
