@@ -1,6 +1,6 @@
 // Stand-in for the Windows Media Player ActiveX control (AxWMPLib.AxWindowsMediaPlayer): a black
 // Windows Forms control shaped like the AxHost wrapper, with the members WPFCommonUI calls. It
-// keeps the player's state and raises its events (open, play state, error), and moves the
+// keeps the player's state and raises its events (buffering, open, play state, error), and moves the
 // position on while playing; it decodes and shows nothing.
 using System;
 using System.ComponentModel;
@@ -125,8 +125,17 @@ namespace AxWMPLib
                     if (MediaError != null)
                         MediaError(this, new _WMPOCXEvents_MediaErrorEvent(value));
                 }
-                else if (OpenStateChange != null)
-                    OpenStateChange(this, new _WMPOCXEvents_OpenStateChangeEvent((int)WMPOpenState.wmposMediaOpen));
+                else
+                {
+                    // A stream from the network is buffered before it opens.
+                    bool remote = !Uri.IsWellFormedUriString(value.sourceURL, UriKind.Absolute) ? false : !new Uri(value.sourceURL).IsFile;
+                    if (remote && Buffering != null)
+                        Buffering(this, new _WMPOCXEvents_BufferingEvent(true));
+                    if (OpenStateChange != null)
+                        OpenStateChange(this, new _WMPOCXEvents_OpenStateChangeEvent((int)WMPOpenState.wmposMediaOpen));
+                    if (remote && Buffering != null)
+                        Buffering(this, new _WMPOCXEvents_BufferingEvent(false));
+                }
             }
         }
 
