@@ -4,6 +4,9 @@ using Ixdalio.WPF.Windows;
 using Ixdalio.WPF.Windows.PluginSupport;
 using Xunit;
 
+// LogFile and Orb's address are static, so the test classes run one after another.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace ALE.Tests
 {
     public class CategoriesTests
