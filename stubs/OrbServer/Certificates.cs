@@ -15,7 +15,33 @@ namespace OrbServer
         static readonly byte[] RsaEncryption = { 0x2A, 0x86, 0x48, 0x86, 0xF7, 0x0D, 0x01, 0x01, 0x01 };
         static readonly byte[] CommonName = { 0x55, 0x04, 0x03 };
 
-        public static X509Certificate2 CreateSelfSigned(string hostName)
+        /// <summary>
+        /// The certificate kept in folder (localhost.pfx), made there on first use with its public
+        /// part beside it (localhost.cer) to be trusted once. It is always read back from the PFX,
+        /// since Windows' TLS wants a key it can find again; where no PFX can be written, the new
+        /// certificate serves this run.
+        /// </summary>
+        public static X509Certificate2 Load(string folder, string hostName)
+        {
+            string pfx = Path.Combine(folder, hostName + ".pfx");
+            if (File.Exists(pfx))
+                return new X509Certificate2(pfx, string.Empty, X509KeyStorageFlags.PersistKeySet);
+            X509Certificate2 certificate = CreateSelfSigned(hostName);
+            try
+            {
+                byte[] data = certificate.Export(X509ContentType.Pfx, string.Empty);
+                Directory.CreateDirectory(folder);
+                File.WriteAllBytes(pfx, data);
+                File.WriteAllBytes(Path.Combine(folder, hostName + ".cer"), certificate.Export(X509ContentType.Cert));
+                return new X509Certificate2(pfx, string.Empty, X509KeyStorageFlags.PersistKeySet);
+            }
+            catch (CryptographicException)
+            {
+            }
+            return certificate;
+        }
+
+        static X509Certificate2 CreateSelfSigned(string hostName)
         {
             RSACryptoServiceProvider rsa = new RSACryptoServiceProvider(2048);
             RSAParameters key = rsa.ExportParameters(false);
@@ -29,15 +55,7 @@ namespace OrbServer
             byte[] signature = rsa.SignData(tbs, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1);
             X509Certificate2 certificate = new X509Certificate2(Der(0x30, tbs, algorithm, Der(0x03, new byte[] { 0 }, signature)))
                 .CopyWithPrivateKey(rsa);
-            try
-            {
-                // Windows' TLS wants a key it can find again: a certificate read back from PFX.
-                return new X509Certificate2(certificate.Export(X509ContentType.Pfx));
-            }
-            catch (CryptographicException)
-            {
-                return certificate;
-            }
+            return certificate;
         }
 
         static byte[] Time(DateTime utc)

@@ -1,6 +1,6 @@
 // Stand-in for the Orb web service: the calls ALE makes, answered from a media folder.
 // One port answers https (login) and http (every other call): a connection whose first byte
-// opens a TLS handshake is served through a self-signed certificate made at start.
+// opens a TLS handshake is served through a self-signed certificate for localhost.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -29,7 +29,8 @@ namespace OrbServer
 
         readonly string _Folder, _User, _Password;
         readonly TcpListener _Listener;
-        readonly X509Certificate2 _Certificate = Certificates.CreateSelfSigned("localhost");
+        readonly X509Certificate2 _Certificate = Certificates.Load(
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "OrbServer"), "localhost");
         readonly Dictionary<string, DateTime> _Sessions = new Dictionary<string, DateTime>();
         Thread _Thread;
 
