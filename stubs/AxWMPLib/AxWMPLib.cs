@@ -128,7 +128,8 @@ namespace AxWMPLib
                 else
                 {
                     // A stream from the network is buffered before it opens.
-                    bool remote = !Uri.IsWellFormedUriString(value.sourceURL, UriKind.Absolute) ? false : !new Uri(value.sourceURL).IsFile;
+                    Uri uri;
+                    bool remote = Uri.TryCreate(value.sourceURL, UriKind.Absolute, out uri) && !uri.IsFile;
                     if (remote && Buffering != null)
                         Buffering(this, new _WMPOCXEvents_BufferingEvent(true));
                     if (OpenStateChange != null)
