@@ -340,4 +340,24 @@ namespace ZaldaRex
 
         #endregion
     }
+
+    /// <summary>
+    /// Turns an item count into the last index, one less, for a scroll bar whose value is an index.
+    /// </summary>
+    public class LastIndexConverter : IValueConverter
+    {
+        #region IValueConverter Members
+
+        public object Convert(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            return (double)((int)value - 1);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, System.Globalization.CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+
+        #endregion
+    }
 }

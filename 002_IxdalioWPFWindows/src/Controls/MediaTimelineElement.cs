@@ -233,9 +233,9 @@ namespace Ixdalio.WPF.Windows.Controls
         {
             MediaTimelineElement player = d as MediaTimelineElement;
 
-            // if this is done before IsLoaded because the media source gets parsed on EndInit triggering another reload
-            // which wastes time, but very minor so leave as is for now.
-            if (player.IsLoaded)
+            // Before EndInit the source is parsed by EndInit itself. IsInitialized, not IsLoaded: an
+            // element drawn through a brush (a 3D list item) is never loaded.
+            if (player.IsInitialized)
             {
                 // clear the previous one
                 player.ClearMediaIfNeeded();
@@ -339,8 +339,8 @@ namespace Ixdalio.WPF.Windows.Controls
         {
             MediaTimelineElement player = d as MediaTimelineElement;
 
-            // only fire after loaded
-            if (player.IsLoaded == true)
+            // only fire after initialization; EndInit starts playback set before it
+            if (player.IsInitialized == true)
             {
                 if (player.StartPlayback == true)
                 {
