@@ -35,26 +35,10 @@ namespace AxWMPLib
 
     public class _WMPOCXEvents_DoubleClickEvent
     {
-        public short nButton;
-        public short nShiftState;
-        public int fX;
-        public int fY;
-        public _WMPOCXEvents_DoubleClickEvent(short nButton, short nShiftState, int fX, int fY)
-        {
-            this.nButton = nButton; this.nShiftState = nShiftState; this.fX = fX; this.fY = fY;
-        }
     }
 
     public class _WMPOCXEvents_MouseMoveEvent
     {
-        public short nButton;
-        public short nShiftState;
-        public int fX;
-        public int fY;
-        public _WMPOCXEvents_MouseMoveEvent(short nButton, short nShiftState, int fX, int fY)
-        {
-            this.nButton = nButton; this.nShiftState = nShiftState; this.fX = fX; this.fY = fY;
-        }
     }
 
     public delegate void _WMPOCXEvents_BufferingEventHandler(object sender, _WMPOCXEvents_BufferingEvent e);
@@ -77,7 +61,7 @@ namespace AxWMPLib
         {
             BackColor = System.Drawing.Color.Black;
             _Clock.Interval = 250;
-            _Clock.Tick += delegate { CheckEnded(); };
+            _Clock.Tick += new EventHandler(_Clock_Tick);
         }
 
         public event _WMPOCXEvents_BufferingEventHandler Buffering;
@@ -188,7 +172,7 @@ namespace AxWMPLib
             RaisePlayState(state);
         }
 
-        void CheckEnded()
+        void _Clock_Tick(object sender, EventArgs e)
         {
             double duration = _CurrentMedia == null ? 0 : _CurrentMedia.duration;
             if (duration > 0 && currentPosition >= duration)
@@ -208,14 +192,14 @@ namespace AxWMPLib
         {
             base.OnDoubleClick(e);
             if (DoubleClickEvent != null)
-                DoubleClickEvent(this, new _WMPOCXEvents_DoubleClickEvent(1, 0, 0, 0));
+                DoubleClickEvent(this, new _WMPOCXEvents_DoubleClickEvent());
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
             if (MouseMoveEvent != null)
-                MouseMoveEvent(this, new _WMPOCXEvents_MouseMoveEvent((short)e.Button, 0, e.X, e.Y));
+                MouseMoveEvent(this, new _WMPOCXEvents_MouseMoveEvent());
         }
     }
 }

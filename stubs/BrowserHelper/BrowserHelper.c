@@ -1,7 +1,7 @@
 /* Stand-in for BrowserHelper.dll, the program's native helper: written from its callers'
  * declarations (WPFCommonUI IEHostFrame, ALE VistaPerfScores) and built with mingw-w64.
  *   GetBrowserFromIEProcess - the IWebBrowser2 of the Internet Explorer started in procInfo
- *   GetSafeDocumentTitle    - the page title of a browser, never failing (empty when unknown)
+ *   GetSafeDocumentTitle    - the page title (LocationName) of a browser, never failing (empty when unknown)
  *   WaitWithMessageLoop     - waits for a handle while still dispatching window messages */
 #define COBJMACROS
 #include <windows.h>
@@ -59,13 +59,27 @@ __declspec(dllexport) int __stdcall GetBrowserFromIEProcess(PROCESS_INFORMATION 
     return *browser != NULL ? 0 : 1;
 }
 
+/* LocationName is read through the browser's IDispatch, by name, so that any browser object that
+ * answers it (Internet Explorer, or a .NET one) gives its title. */
 __declspec(dllexport) void __stdcall GetSafeDocumentTitle(IUnknown *browser, BSTR *title)
 {
-    IWebBrowser2 *wb = NULL;
+    IDispatch *disp = NULL;
     *title = NULL;
-    if (browser != NULL && SUCCEEDED(IUnknown_QueryInterface(browser, &IID_IWebBrowser2, (void **)&wb))) {
-        IWebBrowser2_get_LocationName(wb, title);
-        IWebBrowser2_Release(wb);
+    if (browser != NULL && SUCCEEDED(IUnknown_QueryInterface(browser, &IID_IDispatch, (void **)&disp))) {
+        LPOLESTR name = L"LocationName";
+        DISPID id;
+        if (SUCCEEDED(IDispatch_GetIDsOfNames(disp, &IID_NULL, &name, 1, LOCALE_USER_DEFAULT, &id))) {
+            DISPPARAMS none = { NULL, NULL, 0, 0 };
+            VARIANT result;
+            VariantInit(&result);
+            if (SUCCEEDED(IDispatch_Invoke(disp, id, &IID_NULL, LOCALE_USER_DEFAULT, DISPATCH_PROPERTYGET, &none, &result, NULL, NULL))
+                && V_VT(&result) == VT_BSTR) {
+                *title = V_BSTR(&result);
+            } else {
+                VariantClear(&result);
+            }
+        }
+        IDispatch_Release(disp);
     }
     if (*title == NULL) *title = SysAllocString(L"");
 }

@@ -1,6 +1,7 @@
 // Stand-in for the Orb web service. Usage: OrbServer <media folder> <user> <password> [port]
 // It serves the calls ALE makes on 127.0.0.1:<port> (default 8443), https and http alike; point
-// ALE at it with the machine-wide registry value OrbServer = "127.0.0.1:<port>".
+// ALE at it with the machine-wide registry value OrbServer = "localhost:<port>/orb" (the name its
+// certificate is made for).
 using System;
 
 namespace OrbServer

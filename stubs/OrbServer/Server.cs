@@ -222,8 +222,13 @@ namespace OrbServer
                 if (count > 0 && n++ >= count)
                     break;
                 items.AppendFormat("<item orbMediumId=\"{0}\">", MediumId(file));
+                string[] tags = exts == AudioExts ? SongTags(file) : new string[] { Path.GetFileNameWithoutExtension(file), null, null };
                 if (fields.Contains("title"))
-                    items.Append(Field("title", Path.GetFileNameWithoutExtension(file)));
+                    items.Append(Field("title", tags[0]));
+                if (fields.Contains("album") && !string.IsNullOrEmpty(tags[1]))
+                    items.Append(Field("album", tags[1]));
+                if (fields.Contains("artist") && !string.IsNullOrEmpty(tags[2]))
+                    items.Append(Field("artist", tags[2]));
                 if (fields.Contains("path.directory"))
                     items.Append(Field("path.directory", Path.GetDirectoryName(file)));
                 if (fields.Contains("lastModified"))
@@ -234,6 +239,32 @@ namespace OrbServer
             }
             items.Append("</items>");
             return Xml(StatusOk, items.ToString());
+        }
+
+        /// <summary>
+        /// A song's title, album and artist from its tag (TagLibSharp); the title falls back to the
+        /// file name, and a file without a readable tag has no album or artist.
+        /// </summary>
+        static string[] SongTags(string file)
+        {
+            string[] tags = { Path.GetFileNameWithoutExtension(file), null, null };
+            try
+            {
+                using (TagLib.File song = TagLib.File.Create(file))
+                {
+                    if (!string.IsNullOrEmpty(song.Tag.Title))
+                        tags[0] = song.Tag.Title;
+                    tags[1] = song.Tag.Album;
+                    tags[2] = song.Tag.FirstPerformer;
+                }
+            }
+            catch (TagLib.UnsupportedFormatException)
+            {
+            }
+            catch (TagLib.CorruptFileException)
+            {
+            }
+            return tags;
         }
 
         static string PictureSize(string file)

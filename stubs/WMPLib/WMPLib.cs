@@ -1,6 +1,7 @@
 // Stand-in for Windows Media Player's COM library (WMPLib). It declares only the members that
-// WPFCommonUI calls. WindowsMediaPlayer opens media items that know their address and title; it
-// decodes nothing, so durations and picture sizes are 0 and other tags are empty.
+// WPFCommonUI calls. WindowsMediaPlayer opens media items that know their address and title; a
+// local file's length and picture size are read from the file (TagLibSharp), a stream's are 0; it
+// decodes nothing, and other tags are empty.
 using System;
 using System.IO;
 
@@ -8,18 +9,14 @@ namespace WMPLib
 {
     public enum WMPPlayState
     {
-        wmppsUndefined = 0,
         wmppsStopped = 1,
         wmppsPaused = 2,
         wmppsPlaying = 3,
-        wmppsMediaEnded = 8,
-        wmppsReady = 10
+        wmppsMediaEnded = 8
     }
 
     public enum WMPOpenState
     {
-        wmposUndefined = 0,
-        wmposMediaOpening = 12,
         wmposMediaOpen = 13
     }
 
@@ -64,6 +61,10 @@ namespace WMPLib
     public class Media : IWMPMedia2, IWMPErrorItem
     {
         readonly string _Url;
+        bool _PropertiesRead;
+        double _Duration;
+        int _Width;
+        int _Height;
 
         public Media(string url)
         {
@@ -71,15 +72,52 @@ namespace WMPLib
         }
 
         public string sourceURL { get { return _Url; } }
-        public int imageSourceWidth { get { return 0; } }
-        public int imageSourceHeight { get { return 0; } }
-        public double duration { get { return 0; } }
+        public int imageSourceWidth { get { ReadProperties(); return _Width; } }
+        public int imageSourceHeight { get { ReadProperties(); return _Height; } }
+        public double duration { get { ReadProperties(); return _Duration; } }
 
         public string getItemInfo(string bstrItemName)
         {
             if (bstrItemName == "Title")
                 return Path.GetFileNameWithoutExtension(_Url);
+            if (bstrItemName == "WM/VideoHeight" && imageSourceHeight > 0)
+                return imageSourceHeight.ToString();
             return string.Empty;
+        }
+
+        /// <summary>
+        /// Reads the length and picture size of a local file once. A stream, a missing file or one
+        /// whose format is not known keeps 0, as a live stream does.
+        /// </summary>
+        void ReadProperties()
+        {
+            if (_PropertiesRead)
+                return;
+            _PropertiesRead = true;
+            Uri uri;
+            if (!Uri.TryCreate(_Url, UriKind.Absolute, out uri) || !uri.IsFile || !File.Exists(uri.LocalPath))
+                return;
+            try
+            {
+                using (TagLib.File file = TagLib.File.Create(uri.LocalPath))
+                {
+                    if (file.Properties != null)
+                    {
+                        _Duration = file.Properties.Duration.TotalSeconds;
+                        _Width = file.Properties.VideoWidth;
+                        _Height = file.Properties.VideoHeight;
+                    }
+                }
+            }
+            catch (TagLib.UnsupportedFormatException)
+            {
+            }
+            catch (TagLib.CorruptFileException)
+            {
+            }
+            catch (IOException)
+            {
+            }
         }
 
         public bool IsMissing
