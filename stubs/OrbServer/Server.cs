@@ -21,7 +21,7 @@ namespace OrbServer
     public class Server
     {
         const int MaxInactiveMinutes = 30;
-        const int StatusOk = 0, StatusBadLogin = 5, StatusNoSession = 2, StatusNotFound = 3;
+        const int StatusOk = 0, StatusUpToDate = 1, StatusBadLogin = 5, StatusNoSession = 2, StatusNotFound = 3;
 
         static readonly string[] AudioExts = { ".mp3", ".wma", ".wav", ".m4a", ".aac", ".flac", ".ogg" };
         static readonly string[] PhotoExts = { ".jpg", ".jpeg", ".png", ".bmp", ".gif", ".tif", ".tiff" };
@@ -41,6 +41,13 @@ namespace OrbServer
             _Password = password;
             _Listener = new TcpListener(IPAddress.Loopback, port);
         }
+
+        /// <summary>
+        /// The update service's answers: the latest version of the program and the address of its
+        /// download. Without a latest version the service is off.
+        /// </summary>
+        public Version LatestVersion { get; set; }
+        public string DownloadUrl { get; set; }
 
         public int Port
         {
@@ -133,6 +140,8 @@ namespace OrbServer
             int q = target.IndexOf('?');
             string path = q < 0 ? target : target.Substring(0, q);
             NameValueCollection query = HttpUtility.ParseQueryString(q < 0 ? string.Empty : target.Substring(q + 1));
+            if (LatestVersion != null && path.EndsWith("/UpgradeCheck.aspx", StringComparison.OrdinalIgnoreCase))
+                return UpgradeCheck(query);
             int at = Math.Max(path.IndexOf("/xml/", StringComparison.Ordinal), path.IndexOf("/data/", StringComparison.Ordinal));
             if (at < 0)
                 return Response.Error(404, "Not Found");
@@ -173,6 +182,20 @@ namespace OrbServer
                 return file != null ? FileResponse(file) : Response.Error(404, "Not Found");
             }
             return Response.Error(404, "Not Found");
+        }
+
+        /// <summary>
+        /// The update check: status 0 and the download address when the asking version b.m.bb is
+        /// older than the latest, otherwise a non-zero status and no address.
+        /// </summary>
+        Response UpgradeCheck(NameValueCollection query)
+        {
+            Version asking;
+            if (!Version.TryParse(string.Format("{0}.{1}.{2}", query["b"], query["m"], query["bb"]), out asking))
+                return Xml(StatusNotFound, "");
+            if (asking >= LatestVersion)
+                return Xml(StatusUpToDate, "");
+            return Xml(StatusOk, "<upgradeurl>" + SecurityElement.Escape(DownloadUrl) + "</upgradeurl>");
         }
 
         Response Login(string user, string password)

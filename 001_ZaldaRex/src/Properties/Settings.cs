@@ -106,6 +106,7 @@ namespace ZaldaRex.Properties
 		private String _SearchWebName;
 		private String _HomeUrl;
 		private String _OrbServer;
+		private String _UpdateServer;
 		private String _OSVersion;
 		private String _Version;
         private String _Build;
@@ -257,6 +258,16 @@ namespace ZaldaRex.Properties
 			catch
 			{
 				_OrbServer = "api.orb.com/orb";
+			}
+
+			try
+			{
+				_UpdateServer = ((String)Microsoft.Win32.Registry.GetValue( ALE_REG_LOCATION,
+                    "UpdateServer", "programupdate.vendor.example" )) ?? "programupdate.vendor.example";
+			}
+			catch
+			{
+				_UpdateServer = "programupdate.vendor.example";
 			}
 
 			try
@@ -600,13 +611,13 @@ namespace ZaldaRex.Properties
 
         /// <summary>
         /// Version must be non-null and have at least three dot-separated parts; "1.0.1" gives b=1,
-        /// m=0, bb=1.
+        /// m=0, bb=1. The service is the machine-wide value UpdateServer.
         /// </summary>
         public string GetUpgradeCheckURL()
         {
             string[] verParts = Version.Split( '.' );
-            String url = String.Format( "http://programupdate.vendor.example/UpgradeCheck.aspx?o={0}&l={1}&b={2}&m={3}&bb={4}",
-                _PartnerID, _PrimaryLanguage, verParts[0], verParts[1], verParts[2] );
+            String url = String.Format( "http://{5}/UpgradeCheck.aspx?o={0}&l={1}&b={2}&m={3}&bb={4}",
+                _PartnerID, _PrimaryLanguage, verParts[0], verParts[1], verParts[2], _UpdateServer );
 
             return url;
         }
