@@ -29,7 +29,8 @@ namespace ALE.Tests
 
         public void Dispose()
         {
-            LogFile.Setup(Path.Combine(_Folder, "blocked", "x", "off.log"));
+            // No path: logging is left off for the tests that follow.
+            LogFile.Setup(null);
             Directory.Delete(_Folder, true);
         }
 

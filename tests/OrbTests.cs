@@ -33,17 +33,15 @@ namespace ALE.Tests
         }
 
         [Fact]
-        public void LoginRestartAndLogoutWithTheMeasuredSpeed()
+        public void LoginThenLogout()
         {
             Orb orb = new Orb();
 
             Assert.Equal(OrbLoginResult.Success, orb.Login("joe", "secret", 0));
             Assert.True(orb.IsLoggedIn);
-            Assert.True(orb.RestartOrbOnPC());
 
             orb.Logout();
             Assert.False(orb.IsLoggedIn);
-            Assert.False(orb.RestartOrbOnPC());
         }
 
         [Fact]

@@ -469,8 +469,9 @@ namespace ZaldaRex
                 RefreshFilter();
 
                 // Refreshing the filter regroups the view, so an open track listing is rebuilt
-                // from the group whose name matches its own, ignoring case. If no group matches,
-                // the listing keeps its group data but has no items.
+                // from the group whose name matches its own, ignoring case. A view without groups
+                // (files opened by the user) has none to match. If no group matches, the listing
+                // keeps its group data but has no items.
                 if (_TrackListing.Visibility == Visibility.Visible)
                 {
                     TrackListingData tld = _TrackListing.DataContext as TrackListingData;
@@ -479,7 +480,7 @@ namespace ZaldaRex
                     ListCollectionView cv = GetCurrentCollectionView();
 
                     CollectionViewGroup cvg = null;
-                    if (cv != null && gd != null)
+                    if (cv != null && cv.Groups != null && gd != null)
                     {
                         foreach (CollectionViewGroup cvt in cv.Groups)
                         {

@@ -264,9 +264,10 @@ namespace ZaldaRex
     void _HideFullScreenTimer_Tick(object sender, EventArgs e)
     {
       // The timer is one-shot, so it disables itself on every tick. Controls are hidden, and the
-      // cursor with them, only if they are showing and the fullscreen toggle is not checked.
+      // cursor with them, only if they are showing and the window is in full screen (the
+      // fullscreen toggle is checked).
       _HideFullScreenTimer.IsEnabled = false;
-      if (_ShowingFullScreenControls && _SwitchFullscreenBtn.IsChecked != true)
+      if (_ShowingFullScreenControls && _SwitchFullscreenBtn.IsChecked == true)
       {
         Storyboard sb = TryFindResource("HideFullScreenControlsTimeline") as Storyboard;
         sb.Begin(this, true);

@@ -228,7 +228,12 @@ namespace ZaldaRex
                     reader = new StreamReader(dataStream);
                     xmlreader = XmlReader.Create(reader);
 
-                    result = this.ReadGuide(xmlreader);
+                    // Two guide updates may run at once (entering Orb TV starts one from the TV
+                    // viewer and one from the main window); only one at a time finds the list new.
+                    lock (this._GuideItems)
+                    {
+                        result = this.ReadGuide(xmlreader);
+                    }
                 }
                 catch (Exception ee)
                 {

@@ -83,8 +83,11 @@ namespace ZaldaRex
         public void GetStreamAsync()
         {
             // Waits out any earlier lookup first, because the request field and the result URL are
-            // shared statics.
+            // shared statics. The previous item's stream is then cleared, so that a player bound to
+            // UrlStream does not open it while the new one is looked up.
             CancelAnyStream();
+            _UrlStream = null;
+            NotifyPropertyChanged("UrlStream");
             Thread thread = new Thread(GetStreamProc);
             thread.Start(this);
         }

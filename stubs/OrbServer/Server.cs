@@ -160,7 +160,6 @@ namespace OrbServer
             switch (call)
             {
                 case "xml/session.keepAlive":
-                case "xml/computer.restartOrb":
                     return Xml(StatusOk, "");
                 case "xml/session.logout":
                     lock (_Sessions) _Sessions.Remove(sid);

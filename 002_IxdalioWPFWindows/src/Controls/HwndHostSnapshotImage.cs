@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.InteropServices;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
@@ -17,12 +16,20 @@ namespace Ixdalio.WPF.Windows.Controls
         public static readonly DependencyProperty HwndHostProperty =
             DependencyProperty.Register("HwndHost", typeof(HwndHost), typeof(HwndHostSnapshotImage), new PropertyMetadata(null));
 
-        [DllImport("user32.dll")]
-        static extern bool PrintWindow(IntPtr hwnd, IntPtr hdcBlt, uint nFlags);
-
         public HwndHostSnapshotImage()
         {
-            IsVisibleChanged += delegate { if (IsVisible) TakeSnapshot(); };
+            IsVisibleChanged += new DependencyPropertyChangedEventHandler(HwndHostSnapshotImage_IsVisibleChanged);
+        }
+
+        /// <summary>
+        /// A new snapshot each time the image shows.
+        /// </summary>
+        void HwndHostSnapshotImage_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (IsVisible)
+            {
+                TakeSnapshot();
+            }
         }
 
         public HwndHost HwndHost
@@ -45,7 +52,7 @@ namespace Ixdalio.WPF.Windows.Controls
                 using (System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(bitmap))
                 {
                     IntPtr hdc = g.GetHdc();
-                    PrintWindow(host.Handle, hdc, 0);
+                    Win32Methods.PrintWindow(host.Handle, hdc, 0);
                     g.ReleaseHdc(hdc);
                 }
                 IntPtr hBitmap = bitmap.GetHbitmap();

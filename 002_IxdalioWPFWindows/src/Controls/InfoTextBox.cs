@@ -23,7 +23,16 @@ namespace Ixdalio.WPF.Windows.Controls
             _InfoBrush = new VisualBrush(_InfoText);
             _InfoBrush.Stretch = Stretch.None;
             _InfoBrush.AlignmentX = AlignmentX.Left;
-            Loaded += delegate { _Background = Background; ShowInfo(); };
+            Loaded += new RoutedEventHandler(InfoTextBox_Loaded);
+        }
+
+        /// <summary>
+        /// The background set from outside is kept, to come back whenever the hint hides.
+        /// </summary>
+        void InfoTextBox_Loaded(object sender, RoutedEventArgs e)
+        {
+            _Background = Background;
+            ShowInfo();
         }
 
         public string TextBoxInfo

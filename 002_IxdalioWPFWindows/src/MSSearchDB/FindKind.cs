@@ -15,7 +15,6 @@ namespace Ixdalio.WPF.Windows.MSSearchDB
     [System.Flags]
     public enum QueryFlags
     {
-        None = 0,
         DontGetFileIcon = 1,
         And = 2,
         UseNativeThumbnails = 4

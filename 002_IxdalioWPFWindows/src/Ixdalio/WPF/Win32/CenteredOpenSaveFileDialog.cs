@@ -27,10 +27,10 @@ namespace Ixdalio.WPF.Win32
         private const int WM_NOTIFY = 0x004E;
         private const int CDN_INITDONE = -601;
 
-        private delegate IntPtr OFNHookProc(IntPtr hdlg, uint msg, IntPtr wParam, IntPtr lParam);
+        internal delegate IntPtr OFNHookProc(IntPtr hdlg, uint msg, IntPtr wParam, IntPtr lParam);
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
-        private struct OPENFILENAME
+        internal struct OPENFILENAME
         {
             public int lStructSize;
             public IntPtr hwndOwner;
@@ -56,15 +56,6 @@ namespace Ixdalio.WPF.Win32
             public int dwReserved;
             public int FlagsEx;
         }
-
-        [DllImport("comdlg32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
-        private static extern bool GetOpenFileName(ref OPENFILENAME ofn);
-
-        [DllImport("user32.dll")]
-        private static extern IntPtr GetParent(IntPtr hWnd);
-
-        [DllImport("user32.dll")]
-        private static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
 
         private OpenSaveFileFlags _Flags;
         private string _StartingDirectory;
@@ -112,7 +103,7 @@ namespace Ixdalio.WPF.Win32
             try
             {
                 Marshal.WriteInt32(ofn.lpstrFile, 0);
-                if (!GetOpenFileName(ref ofn))
+                if (!Win32Methods.GetOpenFileName(ref ofn))
                     return false;
                 ReadFilePaths(ofn.lpstrFile);
             }
@@ -147,9 +138,9 @@ namespace Ixdalio.WPF.Win32
         {
             if (msg == WM_NOTIFY && Marshal.ReadInt32(lParam, 2 * IntPtr.Size) == CDN_INITDONE)
             {
-                IntPtr dialog = GetParent(hdlg);
+                IntPtr dialog = Win32Methods.GetParent(hdlg);
                 RECT owner, rc;
-                if (GetWindowRect(_Owner, out owner) && GetWindowRect(dialog, out rc))
+                if (Win32Methods.GetWindowRect(_Owner, out owner) && Win32Methods.GetWindowRect(dialog, out rc))
                 {
                     int width = rc.right - rc.left;
                     int height = rc.bottom - rc.top;

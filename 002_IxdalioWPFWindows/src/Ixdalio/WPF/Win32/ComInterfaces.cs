@@ -40,10 +40,6 @@ namespace Ixdalio.WPF.Win32
     public interface IUniformResourceLocatorW
     {
         void SetURL([MarshalAs(UnmanagedType.LPWStr)] string pcszURL, int dwInFlags);
-
-        void GetURL([MarshalAs(UnmanagedType.LPWStr)] out string ppszURL);
-
-        void InvokeCommand(IntPtr purlici);
     }
 
     /// <summary>

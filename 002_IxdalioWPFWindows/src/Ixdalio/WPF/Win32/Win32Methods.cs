@@ -55,6 +55,18 @@ namespace Ixdalio.WPF.Win32
         [DllImport("comctl32.dll")]
         public static extern IntPtr ImageList_GetIcon(IntPtr himl, int i, ILD_Flags flags);
 
+        [DllImport("user32.dll")]
+        public static extern IntPtr GetParent(IntPtr hWnd);
+
+        [DllImport("user32.dll")]
+        public static extern bool GetWindowRect(IntPtr hWnd, out RECT lpRect);
+
+        [DllImport("user32.dll")]
+        public static extern bool PrintWindow(IntPtr hwnd, IntPtr hdcBlt, uint nFlags);
+
+        [DllImport("comdlg32.dll", CharSet = CharSet.Unicode, SetLastError = true)]
+        internal static extern bool GetOpenFileName(ref CenteredOpenSaveFileDialog.OPENFILENAME ofn);
+
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         public static extern uint GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, StringBuilder lpReturnedString, uint nSize, string lpFileName);
 

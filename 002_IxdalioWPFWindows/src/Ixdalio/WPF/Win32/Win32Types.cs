@@ -99,17 +99,12 @@ namespace Ixdalio.WPF.Win32
 
     public enum OLECMDEXECOPT : uint
     {
-        OLECMDEXECOPT_DODEFAULT = 0,
-        OLECMDEXECOPT_PROMPTUSER = 1,
-        OLECMDEXECOPT_DONTPROMPTUSER = 2,
-        OLECMDEXECOPT_SHOWHELP = 3
+        OLECMDEXECOPT_DODEFAULT = 0
     }
 
     [Flags]
     public enum WTSFlags : uint
     {
-        WTS_EXTRACT = 0x00000000,
-        WTS_INCACHEONLY = 0x00000001,
         WTS_FASTEXTRACT = 0x00000002
     }
 
@@ -120,8 +115,7 @@ namespace Ixdalio.WPF.Win32
 
     public enum GetDeviceCapsFlags
     {
-        LOGPIXELSX = 88,
-        LOGPIXELSY = 90
+        LOGPIXELSX = 88
     }
 
     public enum CSIDL_Flags
