@@ -1,7 +1,8 @@
 // Stand-in for the Windows Media Player ActiveX control (AxWMPLib.AxWindowsMediaPlayer): a black
 // Windows Forms control shaped like the AxHost wrapper, with the members WPFCommonUI calls. It
 // keeps the player's state and raises its events (buffering, open, play state, error), and moves the
-// position on while playing; it decodes and shows nothing.
+// position on while playing, ending media of a known length at its end; it decodes and shows
+// nothing.
 using System;
 using System.ComponentModel;
 using System.Windows.Forms;
