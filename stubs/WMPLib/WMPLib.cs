@@ -94,12 +94,12 @@ namespace WMPLib
             if (_PropertiesRead)
                 return;
             _PropertiesRead = true;
-            Uri uri;
-            if (!Uri.TryCreate(_Url, UriKind.Absolute, out uri) || !uri.IsFile || !File.Exists(uri.LocalPath))
+            string path = LocalPath;
+            if (path == null || !File.Exists(path))
                 return;
             try
             {
-                using (TagLib.File file = TagLib.File.Create(uri.LocalPath))
+                using (TagLib.File file = TagLib.File.Create(path))
                 {
                     if (file.Properties != null)
                     {
@@ -120,13 +120,21 @@ namespace WMPLib
             }
         }
 
-        public bool IsMissing
+        /// <summary>
+        /// The file's path when the address is a local file, else null.
+        /// </summary>
+        string LocalPath
         {
             get
             {
                 Uri uri;
-                return Uri.TryCreate(_Url, UriKind.Absolute, out uri) && uri.IsFile && !File.Exists(uri.LocalPath);
+                return Uri.TryCreate(_Url, UriKind.Absolute, out uri) && uri.IsFile ? uri.LocalPath : null;
             }
+        }
+
+        public bool IsMissing
+        {
+            get { return LocalPath != null && !File.Exists(LocalPath); }
         }
 
         public IWMPErrorItem Error { get { return IsMissing ? this : null; } }
