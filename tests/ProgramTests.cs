@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using Microsoft.Win32;
 using Xunit;
+using ZaldaRex;
 using ZaldaRex.Properties;
 
 namespace ALE.Tests
@@ -48,6 +49,24 @@ namespace ALE.Tests
             Assert.Equal(45, read["HideMusicLength"].PropertyValue);
             Assert.Equal(new byte[] { 1, 2, 3 }, read["U"].PropertyValue);
             Assert.Equal(false, read["AutoOrbLogin"].PropertyValue);
+        }
+    }
+
+    public class TweaksTests
+    {
+        [Fact]
+        public void LivePreviewsAreCountedPerTypeUpToWhatTheMachineAllows()
+        {
+            // No performance scores can be read here, so one SD preview may play and no HD one.
+            Tweaks tweaks = new Tweaks();
+
+            Assert.True(tweaks.CanPlayVideo(VideoType.SD, false));
+            tweaks.AddVideo(VideoType.SD);
+            Assert.False(tweaks.CanPlayVideo(VideoType.SD, false));
+            Assert.False(tweaks.CanPlayVideo(VideoType.HD, false));
+
+            tweaks.ClearVideoPlayUsage();
+            Assert.True(tweaks.CanPlayVideo(VideoType.SD, false));
         }
     }
 }

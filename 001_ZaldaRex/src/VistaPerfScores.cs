@@ -2,6 +2,7 @@ using System;
 using System.Runtime.InteropServices;
 using System.Management;
 using System.Threading;
+using Ixdalio.WPF.Windows;
 
 namespace ZaldaRex
 {
@@ -42,30 +43,50 @@ namespace ZaldaRex
 
 		/// <summary>
 		/// Runs on its own thread and keeps the highest score found across all Win32_WinSAT
-		/// instances. Setting the event releases readers blocked in the getters.
+		/// instances. A failed query or score is logged and leaves the scores read so far. Setting
+		/// the event, whatever happened, releases readers blocked in the getters.
 		/// </summary>
 		static void ProcessGetSources()
 		{
-			ManagementObjectSearcher s = new ManagementObjectSearcher( "select * from Win32_WinSAT" );
-			ManagementObjectCollection col = s.Get();
-			foreach (ManagementBaseObject mb in col)
+			ManagementObjectSearcher s = null;
+			ManagementObjectCollection col = null;
+			try
 			{
-				float score;
-
-				score = (float)mb["CPUScore"];
-				if (score > _CPU)
+				s = new ManagementObjectSearcher( "select * from Win32_WinSAT" );
+				col = s.Get();
+				foreach (ManagementBaseObject mb in col)
 				{
-					_CPU = score;
-				}
+					float score;
 
-				score = (float)mb["D3DScore"];
-				if (score > _Graphics3D)
-				{
-					_Graphics3D = score;
+					score = (float)mb["CPUScore"];
+					if (score > _CPU)
+					{
+						_CPU = score;
+					}
+
+					score = (float)mb["D3DScore"];
+					if (score > _Graphics3D)
+					{
+						_Graphics3D = score;
+					}
 				}
 			}
-
-			_ProcessScoresWait.Set();
+			catch (Exception ee)
+			{
+				LogFile.LogLine( "VistaPerfScores::ProcessGetSources", "threw an exception", ee );
+			}
+			finally
+			{
+				if (col != null)
+				{
+					col.Dispose();
+				}
+				if (s != null)
+				{
+					s.Dispose();
+				}
+				_ProcessScoresWait.Set();
+			}
 		}
 
 		static void GetScores()
