@@ -133,17 +133,24 @@ namespace ZaldaRex
         private void _AddBtn_Click(object sender, RoutedEventArgs e)
         {
             FavoriteDir favDir = _FoldersCombobox.SelectedItem as FavoriteDir;       
+            // With no folder selected nothing is added and the dialog stays open, as in the folder
+            // dialog.
+            if (favDir == null)
+            {
+                return;
+            }
             
             if( _NameTextbox.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0 )
             {
                 // this Sting is created in an event where we can use TryFindResource instead of FindResource
+                // The dialog stays open so the name can be corrected.
                 MessageBox.Show(this, (string)this.TryFindResource("StrInvalidChars"), Application.Current.MainWindow.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
             else
             {
                 _Favs.Add(_Url, favDir.FolderPath, _NameTextbox.Text);
+                this.Close();
             }
-            this.Close();
         }
 
         /// <summary>

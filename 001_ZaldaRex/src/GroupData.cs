@@ -65,12 +65,12 @@ namespace ZaldaRex
                 {
                     if (DefaultIcon == DefaultIcon.Folder)
                     {
-                        BitmapImage b = new BitmapImage( new Uri("pack://application:,,/Resources/FolderIcon.png") );
+                        BitmapImage b = new BitmapImage( new Uri("pack://application:,,,/Resources/FolderIcon.png") );
                         icon = b;
                     }
                     else
                     {
-                        BitmapImage b = new BitmapImage( new Uri("pack://application:,,/Resources/UnknownArtistAlbum.png") );
+                        BitmapImage b = new BitmapImage( new Uri("pack://application:,,,/Resources/UnknownArtistAlbum.png") );
                         icon = b;
                     }
 

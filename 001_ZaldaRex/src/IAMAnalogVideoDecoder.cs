@@ -51,7 +51,7 @@ namespace ZaldaRex {
             [In] TunerLib.IPin pPin,
             [In, MarshalAs(UnmanagedType.LPStruct)] Guid riid,
             [MarshalAs(UnmanagedType.IUnknown)] out object ppvInterface,
-            [In] long dwFlags);
+            [In] int dwFlags);
 
         [PreserveSig]
         int SyncUsingStreamOffset([In, MarshalAs(UnmanagedType.Bool)] bool bUseStreamOffset);

@@ -114,9 +114,10 @@ namespace ZaldaRex
             // With no parent folder selected nothing is created and the dialog stays open.
             if (_FoldersCombobox.SelectedItem != null)
             {
-                // GetInvalidFileNameChars includes the path separators, so the new folder can only
-                // be a direct child of the selected folder.
-                if (_NameTextbox.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0)
+                // GetInvalidFileNameChars includes the path separators, and a name of dots only
+                // would name the folder itself or its parent, so the new folder can only be a
+                // direct child of the selected folder.
+                if (_NameTextbox.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0 || _NameTextbox.Text.Trim('.').Length == 0)
                 {
                     MessageBox.Show(this, (string)this.TryFindResource("StrInvalidChars"), Application.Current.MainWindow.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);                    
 
@@ -126,10 +127,18 @@ namespace ZaldaRex
                     FavoriteDir favDir = _FoldersCombobox.SelectedItem as FavoriteDir;
                     string newDir = System.IO.Path.Combine(favDir.FolderPath, _NameTextbox.Text);
                     // CreateDirectory does not fail when the folder already exists, so an existing
-                    // name still counts as created.
-                    System.IO.Directory.CreateDirectory(newDir);
-                    _FolderCreatedPath = newDir;
-                    created = true;
+                    // name still counts as created. A name Windows refuses, such as a device name or
+                    // one too long, is reported and the dialog stays open.
+                    try
+                    {
+                        System.IO.Directory.CreateDirectory(newDir);
+                        _FolderCreatedPath = newDir;
+                        created = true;
+                    }
+                    catch (Exception ex)
+                    {
+                        MessageBox.Show(this, ex.Message, Application.Current.MainWindow.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
+                    }
                 }
             }
             return created;

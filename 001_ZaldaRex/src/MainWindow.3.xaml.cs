@@ -95,7 +95,7 @@ namespace ZaldaRex
               {
                 _CategoriesList.SelectedItem = ((Categories)_CategoriesList.Items.SourceCollection).FindByKey("photo");
               }
-              SearchIcon = new BitmapImage(new Uri("pack://application:,,/Resources/PhotoFileIcon.png"));
+              SearchIcon = new BitmapImage(new Uri("pack://application:,,,/Resources/PhotoFileIcon.png"));
               break;
             case ViewState.Video:
               fk = FindKind.Video;
@@ -103,7 +103,7 @@ namespace ZaldaRex
               {
                 _CategoriesList.SelectedItem = ((Categories)_CategoriesList.Items.SourceCollection).FindByKey("video");
               }
-              SearchIcon = new BitmapImage(new Uri("pack://application:,,/Resources/VideoFileIcon.png"));
+              SearchIcon = new BitmapImage(new Uri("pack://application:,,,/Resources/VideoFileIcon.png"));
               break;
           }
 

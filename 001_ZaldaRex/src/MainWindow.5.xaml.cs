@@ -514,7 +514,7 @@ namespace ZaldaRex
                     {
                         _SubcategoryArea.Visibility = Visibility.Collapsed;
                     }
-                    else if (Settings.Default.DisableLocalTV && (!Settings.Default.DisableOrb || !Settings.Default.DisableOrbTV))
+                    else if (Settings.Default.DisableLocalTV && !Settings.Default.DisableOrb && !Settings.Default.DisableOrbTV)
                     {
                         _SubCategoriesList.Visibility = Visibility.Collapsed;
                     }
@@ -633,13 +633,13 @@ namespace ZaldaRex
             switch (_ViewState)
             {
                 case ViewState.Music:
-                    bitmap = new BitmapImage(new Uri("pack://application:,,/Resources/MusicFileIcon.png"));
+                    bitmap = new BitmapImage(new Uri("pack://application:,,,/Resources/MusicFileIcon.png"));
                     items = _SearchDB.Query(new QueryOptions(FindKind.Audio, bitmap, 100, QueryFlags.And, Settings.Default.MusicFileExts));
                     _MusicView = new ListCollectionView(items);
                     break;
 
                 case ViewState.Video:
-                    bitmap = new BitmapImage(new Uri("pack://application:,,/Resources/VideoFileIcon.png"));
+                    bitmap = new BitmapImage(new Uri("pack://application:,,,/Resources/VideoFileIcon.png"));
                     // Any video subview other than Local is queried as recorded TV.
                     if (_SubViewState == SubViewState.Local)
                     {
@@ -654,7 +654,7 @@ namespace ZaldaRex
                     break;
 
                 case ViewState.Photo:
-                    bitmap = new BitmapImage(new Uri("pack://application:,,/Resources/PhotoFileIcon.png"));
+                    bitmap = new BitmapImage(new Uri("pack://application:,,,/Resources/PhotoFileIcon.png"));
                     // Both branches store into _PhotoView, so removable and local photos share one
                     // view and the last query wins.
                     if (_SubViewState == SubViewState.Removable)

@@ -432,7 +432,7 @@ namespace ZaldaRex
             {
                 _OrbMusicQueryResult = OrbOperationResult.None;
 
-                Uri uri = new Uri("pack://application:,,/Resources/UnknownArtistAlbum.png");
+                Uri uri = new Uri("pack://application:,,,/Resources/UnknownArtistAlbum.png");
                 BitmapImage image = new BitmapImage(uri);
 
                 _Orb.QueryAsync(new OrbQueryOptions(OrbQueryType.Music, -1, image));

@@ -326,6 +326,7 @@ namespace ZaldaRex
         private void UpdateCheckThreadProc()
         {
             // This thread dispatches update status (true/false) to main thread's OnUpdateCheckFinished.
+            System.Net.WebResponse response = null;
             try
             {
                 //create the web request
@@ -333,7 +334,7 @@ namespace ZaldaRex
                 request.KeepAlive = false;
 
                 //get response
-                System.Net.WebResponse response = request.GetResponse();
+                response = request.GetResponse();
 
                 //create the XML reader from the response
                 System.IO.Stream stream = response.GetResponseStream();
@@ -388,6 +389,14 @@ namespace ZaldaRex
             }
             catch (Exception)
             {
+            }
+            finally
+            {
+                // Closing the response closes its stream and the readers made on it.
+                if (response != null)
+                {
+                    response.Close();
+                }
             }
         }
 
@@ -474,6 +483,7 @@ namespace ZaldaRex
                 Ixdalio.WPF.Windows.LogFile.LogLine("Had to reset CPU affinity!!!!");
                 p.ProcessorAffinity = _CPUBitMask;
             }
+            p.Dispose();
         
 
      

@@ -196,6 +196,7 @@ namespace ZaldaRex
             {
                 this._TVActive = true;
                 this.UpdateGuide();
+                success = true;
             }
             return success;
         }
@@ -563,6 +564,7 @@ namespace ZaldaRex
             String sessionID = this._OrbSessionID;
             this._Speed = 0;
             this._OrbSessionID = null;
+            this._KeepAliveTimer.Enabled = false;
             this.StopTV();
 
             lock (_ActiveWebRequests)
@@ -573,8 +575,12 @@ namespace ZaldaRex
                 }
             }
 
-            this._GuideItems.Clear();
-            this._GuideItems.Add(new OrbTVGuideItem(null, null, null, null, null, -1));
+            // Under the lock that guide updates read the list with, so none sees it half reset.
+            lock (this._GuideItems)
+            {
+                this._GuideItems.Clear();
+                this._GuideItems.Add(new OrbTVGuideItem(null, null, null, null, null, -1));
+            }
 
             String resource = String.Format("xml/session.logout?sid={0}", sessionID);
 
@@ -957,7 +963,9 @@ namespace ZaldaRex
             }
             catch (Exception ee)
             {
+                // No answer is no speed: the login's caller then reports CantConnect.
                 LogFile.LogLine("Orb::TestSpeed", "threw an exception", ee);
+                throw;
             }
 
             double sizeInKilobits = 0.0;

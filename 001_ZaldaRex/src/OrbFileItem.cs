@@ -72,13 +72,16 @@ namespace ZaldaRex
             BitmapImage icon = new BitmapImage();
             icon.DownloadCompleted += new EventHandler(icon_DownloadCompleted);
             icon.BeginInit();
-            icon.UriSource = new Uri(IconUrl, UriKind.Absolute);
             // A bad URL or failed load is ignored; the item keeps showing its default icon.
             try
             {
+                icon.UriSource = new Uri(IconUrl, UriKind.Absolute);
                 icon.EndInit();
             }
-            catch { }
+            catch
+            {
+                return;
+            }
             // A cached or local source can finish inside EndInit without raising
             // DownloadCompleted, so it is handled here directly.
             if (!icon.IsDownloading)
@@ -283,6 +286,7 @@ namespace ZaldaRex
                 if (value == null && _IconTimer != null)
                 {
                     _IconTimer.IsEnabled = false;
+                    _CancelImageLoad = true;
                 }
                 this._Icon = value;
                 

@@ -88,6 +88,9 @@ namespace ZaldaRex
             CancelAnyStream();
             _UrlStream = null;
             NotifyPropertyChanged("UrlStream");
+            // Reset before the thread starts, so a lookup asked for right after this one waits
+            // for it.
+            _ThreadDoneEvent.Reset();
             Thread thread = new Thread(GetStreamProc);
             thread.Start(this);
         }
@@ -97,10 +100,6 @@ namespace ZaldaRex
         /// <param name="data"></param>
         private void GetStreamProc(object data)
         {
-            // Reset happens on the worker thread, not before Start. If CancelAnyStream runs in the
-            // short gap before the reset, it will not wait for this thread.
-            _ThreadDoneEvent.Reset();
-
             OrbItem item = data as OrbItem;
             string url = null;
 
@@ -224,9 +223,9 @@ namespace ZaldaRex
                                 //  ASX playlist:
                                 //
                                 //  <ASX version="3.0"><PARAM NAME="encoding" value="utf-8"/> <PARAM NAME = "AllowShuffle" VALUE = "Yes"/><PARAM NAME = "Prebuffer" VALUE = "false"/><ENTRY><REF HREF="mms://..."/></ENTRY></ASX>";
-                                string mms = xr.Value;
-                                // The mms value is inserted without XML escaping. Characters such
-                                // as & or a quote inside it produce an invalid playlist.
+                                // Escaped for XML, so a url with & or a quote in it still makes a
+                                // valid playlist.
+                                string mms = System.Security.SecurityElement.Escape(xr.Value);
                                 string asx = string.Format("<ASX version=\"3.0\">" +
                                                            "<PARAM NAME=\"encoding\" value=\"utf-8\" />" +
                                                            "<PARAM NAME = \"AllowShuffle\" VALUE = \"Yes\"/>" +

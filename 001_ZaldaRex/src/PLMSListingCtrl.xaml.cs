@@ -226,7 +226,7 @@ namespace ZaldaRex
                     _PreviousItem.Tag = null;
                 }
                 //Set the new item's playing icon
-                item.Tag = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,/Resources/MusicIcon.png"));
+                item.Tag = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Resources/MusicIcon.png"));
                 _PreviousItem = item;
             }
             else
@@ -274,7 +274,7 @@ namespace ZaldaRex
                     _PreviousItem.Tag = null;
                 }
                 //Set the new item's playing icon
-                item.Tag = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,/Resources/MusicIcon.png"));
+                item.Tag = new System.Windows.Media.Imaging.BitmapImage(new Uri("pack://application:,,,/Resources/MusicIcon.png"));
                 _PreviousItem = item;
             }
             else

@@ -503,10 +503,10 @@ namespace ZaldaRex
             Binding tvGuideBinding = new Binding(path);
             tvGuideBinding.Source = source;
             tvGuideBinding.Mode = BindingMode.OneWay;
-            // Selection is reset to the message channel before the new guide is bound, so a
-            // switched source never keeps an index from the old list.
-            _GuideListing.SelectedIndex = 0;
+            // Selection is set to the message channel after the new guide is bound, so a switched
+            // source starts on the new list's first item and never keeps an index from the old one.
             _GuideListing.SetBinding(ItemsControl.ItemsSourceProperty, tvGuideBinding);
+            _GuideListing.SelectedIndex = 0;
             _OrbGuideMessageText.Visibility = Visibility.Visible;
         }
 

@@ -635,7 +635,7 @@ namespace ZaldaRex.Properties
 		private void SetOSVersionInfo()
 		{
 			System.Version OSVer = Environment.OSVersion.Version;
-			this._OSVersion = String.Format( "{0}.{1}.{2}-{3}", OSVer.Major, OSVer.MajorRevision, OSVer.Build, CultureInfo.CurrentCulture.IetfLanguageTag );
+			this._OSVersion = String.Format( "{0}.{1}.{2}-{3}", OSVer.Major, OSVer.Minor, OSVer.Build, CultureInfo.CurrentCulture.IetfLanguageTag );
 		}
 
         /// <summary>
