@@ -117,7 +117,7 @@ namespace Ixdalio.WPF.Windows.Controls
         {
             get
             {
-                if (SelectedIndex == 0 || SelectedIndex == -1)
+                if (SelectedIndex == -1)
                     return SelectedIndex;
 
                 return (SelectedIndex - _ViewportIndex) / RowCount;
@@ -127,7 +127,7 @@ namespace Ixdalio.WPF.Windows.Controls
         {
             get
             {
-                if (_PreviousSelectedIndex == 0 || _PreviousSelectedIndex == -1)
+                if (_PreviousSelectedIndex == -1)
                     return _PreviousSelectedIndex;
 
                 return (_PreviousSelectedIndex - _ViewportIndex) / RowCount;
@@ -138,12 +138,12 @@ namespace Ixdalio.WPF.Windows.Controls
         {
             base.LoadItemsIntoViewPort();
 
-            // Assumes the default view of ItemsSource is a ListCollectionView.
+            // The default view of any ItemsSource, a list or not, is a CollectionView.
             if (ItemsSource != null)
             {
-                ListCollectionView listCollectionView =
+                CollectionView listCollectionView =
                     CollectionViewSource.GetDefaultView(ItemsSource)
-                    as ListCollectionView;
+                    as CollectionView;
 
                 // Uses AfterLoadSelectedIndex only when the list holds more than twice that many
                 // items, otherwise the middle item. With AfterLoadSelectedIndex 3, Count 7 selects
@@ -519,9 +519,9 @@ namespace Ixdalio.WPF.Windows.Controls
                     //If there are more items to the left, add more to the left
                     if (_ViewportIndex > 0)
                     {
-                        ListCollectionView listCollectionView =
+                        CollectionView listCollectionView =
                             CollectionViewSource.GetDefaultView(ItemsSource)
-                            as ListCollectionView;
+                            as CollectionView;
 
                         // Counts the columns moved, taken before _ViewportIndex changes because
                         // both column properties depend on it.
@@ -571,9 +571,9 @@ namespace Ixdalio.WPF.Windows.Controls
                             colSize) &&
                             (_ViewportIndex + colSize) < Count)
                 {
-                    ListCollectionView listCollectionView =
+                    CollectionView listCollectionView =
                         CollectionViewSource.GetDefaultView(ItemsSource)
-                        as ListCollectionView;
+                        as CollectionView;
 
                     //Selected index is far off, repopulate this view
                     if (SelectedIndex >= _ViewportIndex + ViewSize)
@@ -614,7 +614,7 @@ namespace Ixdalio.WPF.Windows.Controls
         /// Rebuilds the window around a selection that jumped outside it, clearing items and
         /// reflections together.
         /// </summary>
-        private void RepopulateView(ListCollectionView view)
+        private void RepopulateView(CollectionView view)
         {
             _VisualModel3DList.Children.Clear();
             _ReflectedVisualModel3DList.Children.Clear();

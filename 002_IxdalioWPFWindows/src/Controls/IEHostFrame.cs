@@ -109,10 +109,10 @@ namespace Ixdalio.WPF.Windows.Controls
                 (int)rcBoundingBox.Top, (int)rcBoundingBox.Width,
                 (int)rcBoundingBox.Height);
             // Casting to int truncates fractional device units. SWP_NOZORDER keeps the host's
-            // place among sibling windows.
+            // place among sibling windows; the window is redrawn where it lands.
             Win32Methods.SetWindowPos(Handle, IntPtr.Zero,
                 rcWindow.X, rcWindow.Y, rcWindow.Width, rcWindow.Height,
-                SetWindowPosFlags.SWP_NOZORDER | SetWindowPosFlags.SWP_NOREDRAW);
+                SetWindowPosFlags.SWP_NOZORDER);
         }
 
         protected override Size ArrangeOverride(Size finalSize)
@@ -141,6 +141,8 @@ namespace Ixdalio.WPF.Windows.Controls
                     try
                     {
                         int retValue = TerminateProcess(_procInfo.hProcess, 0);
+                        Win32Methods.CloseHandle(_procInfo.hProcess);
+                        Win32Methods.CloseHandle(_procInfo.hThread);
                     }
                     catch (Exception ) { }
                 }
@@ -189,6 +191,7 @@ namespace Ixdalio.WPF.Windows.Controls
                     if (_ProtectedMode)
                     {
                         if (!(url.StartsWith("http://", StringComparison.CurrentCultureIgnoreCase) ||
+                            url.StartsWith("https://", StringComparison.CurrentCultureIgnoreCase) ||
                             url.StartsWith("ftp://", StringComparison.CurrentCultureIgnoreCase) ) )
                         {
                             fullUrl = string.Format("http://{0}", url);
@@ -224,6 +227,9 @@ namespace Ixdalio.WPF.Windows.Controls
                         {
                             PROCESS_INFORMATION newProcInfo = new PROCESS_INFORMATION();
                             Win32Methods.IELaunchURL(fullUrl, ref newProcInfo, IntPtr.Zero);
+                            // The launched IE runs on its own; its handles are not kept.
+                            Win32Methods.CloseHandle(newProcInfo.hProcess);
+                            Win32Methods.CloseHandle(newProcInfo.hThread);
                             result = NavigateResult.Launched;
                         }
                     }

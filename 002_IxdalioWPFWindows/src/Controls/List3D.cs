@@ -203,7 +203,7 @@ namespace Ixdalio.WPF.Windows.Controls
                 }
             }
             //
-            if (CollectionViewSource.GetDefaultView(this.ItemsSource) is ListCollectionView view)
+            if (CollectionViewSource.GetDefaultView(this.ItemsSource) is CollectionView view)
             {
                 this.SetCount(view.Count);
             }
@@ -571,41 +571,41 @@ namespace Ixdalio.WPF.Windows.Controls
 
         private void OnItemsSourceChanged(IEnumerable oldList, IEnumerable newList)
         {
-            // Changes that happen before initialization are ignored. EndInit loads whatever
-            // ItemsSource holds at that point.
+            // Changes that happen before initialization are not loaded here. EndInit loads whatever
+            // ItemsSource holds at that point. The change handler follows the source either way.
             if (this.IsInitialized)
             {
                 // The viewport is rebuilt before SetupModels so that AddRemoveModels and
                 // ArrangeModels work on the new panels.
                 this.LoadItemsIntoViewPort();
                 this.SetupModels();
-                if (newList != null)
+            }
+            if (newList != null)
+            {
+                ICollectionView newView = CollectionViewSource.GetDefaultView(newList);
+                if (newView != null)
                 {
-                    ICollectionView newView = CollectionViewSource.GetDefaultView(newList);
-                    if (newView != null)
-                    {
-                        // The handler is attached to the default view of the list, and the same
-                        // view is looked up again on removal, so both steps refer to one view
-                        // object.
-                        newView.CollectionChanged += new NotifyCollectionChangedEventHandler(view_CollectionChanged);
-                    }
+                    // The handler is attached to the default view of the list, and the same
+                    // view is looked up again on removal, so both steps refer to one view
+                    // object.
+                    newView.CollectionChanged += new NotifyCollectionChangedEventHandler(view_CollectionChanged);
                 }
-                if (oldList != null)
+            }
+            if (oldList != null)
+            {
+                ICollectionView oldView = CollectionViewSource.GetDefaultView(oldList);
+                if (oldView != null)
                 {
-                    ICollectionView oldView = CollectionViewSource.GetDefaultView(oldList);
-                    if (oldView != null)
-                    {
-                        oldView.CollectionChanged -= new NotifyCollectionChangedEventHandler(view_CollectionChanged);
-                    }
+                    oldView.CollectionChanged -= new NotifyCollectionChangedEventHandler(view_CollectionChanged);
                 }
             }
         }
 
         private void view_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
-            // Only Reset triggers a rebuild. Add, Remove, Move and Replace notifications leave the
-            // panels as they are.
-            if (e.Action == NotifyCollectionChangedAction.Reset)
+            // Only Reset triggers a rebuild, and only once initialized, as for a new ItemsSource.
+            // Add, Remove, Move and Replace notifications leave the panels as they are.
+            if (e.Action == NotifyCollectionChangedAction.Reset && this.IsInitialized)
             {
                 this.LoadItemsIntoViewPort();
                 this.SetupModels();
@@ -882,8 +882,8 @@ namespace Ixdalio.WPF.Windows.Controls
                 object item = GetItemFromIndex(newIndex);
                 if(item == null)
                 {
-                    // A null result, such as a null element at that index, clears both values, and
-                    // SetupModels is not called.
+                    // A null result, such as a null element at that index or an index past the
+                    // last item, clears both values, and SetupModels is not called.
                     SelectedIndex = -1;
                     SelectedItem = null;
                 }
@@ -922,7 +922,7 @@ namespace Ixdalio.WPF.Windows.Controls
                 indexValue = list.IndexOf(item);
             }
             //Should not show up , but just in case
-            else if (CollectionViewSource.GetDefaultView(this.ItemsSource) is ListCollectionView collecitonView)
+            else if (CollectionViewSource.GetDefaultView(this.ItemsSource) is CollectionView collecitonView)
             {
                 indexValue = collecitonView.IndexOf(item);
             }
@@ -935,7 +935,7 @@ namespace Ixdalio.WPF.Windows.Controls
         /// This function retrieves the object (viewmodel item) from the current items source list.
         /// </summary>
         /// <param name="index">A integer data type of an item to retrieve from the itemsource list</param>
-        /// <returns>An object (viewmodel item) type from the current items source list</returns>
+        /// <returns>An object (viewmodel item) type from the current items source list, or null past its last item</returns>
         private object GetItemFromIndex(int index)
         {
             object item = null;
@@ -943,15 +943,21 @@ namespace Ixdalio.WPF.Windows.Controls
             if (this.ItemsSource is CollectionView)
             {
                 CollectionView view = this.ItemsSource as CollectionView;
-                item = view.GetItemAt(index);
+                if (index < view.Count)
+                {
+                    item = view.GetItemAt(index);
+                }
             }
             else if (this.ItemsSource is IList)
             {
                 IList list = this.ItemsSource as IList;
-                item = list[index];
+                if (index < list.Count)
+                {
+                    item = list[index];
+                }
             }
             //Should not show up , but just in case
-            else if (CollectionViewSource.GetDefaultView(this.ItemsSource) is ListCollectionView collecitonView)
+            else if (CollectionViewSource.GetDefaultView(this.ItemsSource) is CollectionView collecitonView && index < collecitonView.Count)
             {
                 item = collecitonView.GetItemAt(index);
             }

@@ -84,6 +84,7 @@ namespace Ixdalio.WPF.Windows.Controls
             else
             {
                 me._MediaElement.Close();
+                me._PlaybackTimer.Stop();
                 me.SetPlayState(PlayState.NoMedia);
                 if (me._BufferingStarted)
                 {
@@ -150,9 +151,8 @@ namespace Ixdalio.WPF.Windows.Controls
         {
             MediaElementPlayer pc = d as MediaElementPlayer;
 
-            // Before initialization the change is not forwarded, so a mute set in XAML before init
-            // never reaches the inner element, and IsMuted keeps reading the inner element's
-            // value.
+            // Before initialization the change is not forwarded here; EndInit hands the value set
+            // until then to the inner element.
             if (pc.IsInitialized)
             {
                 pc._MediaElement.IsMuted = (bool)pc.GetValue(IsMutedProperty);
@@ -231,8 +231,8 @@ namespace Ixdalio.WPF.Windows.Controls
         }
 
         /// <summary>
-        /// Stops the inner element and the timer but leaves PlayState unchanged, so no MediaStopped
-        /// event is raised here.
+        /// Stops the inner element and the timer and reports Stopped, which raises MediaStopped;
+        /// only acts while playing or paused.
         /// </summary>
         public void Stop()
         {
@@ -240,6 +240,7 @@ namespace Ixdalio.WPF.Windows.Controls
             {
                 _MediaElement.Stop();
                 _PlaybackTimer.Stop();
+                SetPlayState(PlayState.Stopped);
             }
         }
 
@@ -337,6 +338,7 @@ namespace Ixdalio.WPF.Windows.Controls
         public override void EndInit()
         {
             base.EndInit();
+            _MediaElement.IsMuted = (bool)GetValue(IsMutedProperty);
         }
 
         #region Element override
@@ -529,6 +531,7 @@ namespace Ixdalio.WPF.Windows.Controls
         /// </summary>
         void _MediaElement_MediaFailed(object sender, ExceptionRoutedEventArgs e)
         {
+            _PlaybackTimer.Stop();
             this.SetPlayState(PlayState.Stopped);
             this.RaiseEvent(new MediaFailedRoutedEventArgs(MediaElementPlayer.MediaFailedEvent, e.ErrorException, this));
             if (_BufferingStarted)

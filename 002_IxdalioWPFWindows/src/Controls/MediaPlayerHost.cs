@@ -166,7 +166,8 @@ namespace Ixdalio.WPF.Windows.Controls
 
             // Only an unbounded height with a bounded width is resolved from the video's aspect
             // ratio. Example: 640x360 source in 1280 wide gives 360 * (1280 / 640) = 720 high.
-            if (_WMPCtl.currentMedia != null)
+            // In the designer there is no player, so the base size stands.
+            if (_WMPCtl != null && _WMPCtl.currentMedia != null)
             {
                 if (double.IsInfinity(constraint.Height))
                 {
@@ -324,7 +325,7 @@ namespace Ixdalio.WPF.Windows.Controls
 
         /// <summary>
         /// Builds the ActiveX player from its resource state inside BeginInit/EndInit. Failures are
-        /// logged and not rethrown, so the constructor continues with whatever was assigned.
+        /// logged and rethrown, so the constructor fails with the player's own error.
         /// </summary>
         private void CreateWMPCtrl(ComponentResourceManager resources, Panel parentPanel)
         {
@@ -346,6 +347,7 @@ namespace Ixdalio.WPF.Windows.Controls
             catch (Exception ex)
             {
                 LogFile.LogLine("MSVidCtrlHost::CreateAndSetupMSVidCtl", "threw an exception", ex);
+                throw;
             }
         }
 
@@ -362,6 +364,7 @@ namespace Ixdalio.WPF.Windows.Controls
         {
             LogFile.LogLine("MediaPlayerHost::Close");
             _WMPCtl.close();
+            _PlaybackTimer.Stop();
             SetPlayState(PlayState.NoMedia);
         }
 

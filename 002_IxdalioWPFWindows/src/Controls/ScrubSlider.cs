@@ -38,7 +38,7 @@ namespace Ixdalio.WPF.Windows.Controls
 
         public double TrackValue
         {
-            get { return (double)this.GetValue(ScrubSlider.ValueProperty); }
+            get { return (double)this.GetValue(ScrubSlider.TrackValueProperty); }
             set { this.SetValue(ScrubSlider.TrackValueProperty, value); }
         }
 

@@ -38,7 +38,7 @@ namespace Ixdalio.WPF.Windows.Controls
         }
 
         /// <summary>
-        /// Disconnects only this class's cookie and does not call the base implementation.
+        /// Disconnects this class's cookie, then the base class's own event sink.
         /// </summary>
         protected override void DetachSink()
         {
@@ -47,6 +47,7 @@ namespace Ixdalio.WPF.Windows.Controls
                 _Cookie.Disconnect();
                 _Cookie = null;
             }
+            base.DetachSink();
         }   
     }
 }

@@ -241,8 +241,8 @@ namespace Ixdalio.WPF.Windows.Controls
         }
 
         /// <summary>
-        /// Sends the new zoom percentage (default 100) to the native browser without a prompt; this
-        /// needs the native interface from WebBrowserEx to be attached already.
+        /// Sends the new zoom percentage (default 100) to the native browser without a prompt. Changes
+        /// made before WebBrowserEx has attached the native interface are not sent.
         /// </summary>
         static void OnOpticalZoomChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {            
@@ -250,9 +250,12 @@ namespace Ixdalio.WPF.Windows.Controls
             object zoom = frame.OpticalZoom;
             object outValue = null;
 
+            if (frame.WebBrowser.WebBrowserInterface != null)
+            {
 #pragma warning disable 618
-            frame.WebBrowser.WebBrowserInterface.ExecWB(SHDocVw.OLECMDID.OLECMDID_OPTICAL_ZOOM, SHDocVw.OLECMDEXECOPT.OLECMDEXECOPT_DONTPROMPTUSER, ref zoom, ref outValue);
+                frame.WebBrowser.WebBrowserInterface.ExecWB(SHDocVw.OLECMDID.OLECMDID_OPTICAL_ZOOM, SHDocVw.OLECMDEXECOPT.OLECMDEXECOPT_DONTPROMPTUSER, ref zoom, ref outValue);
 #pragma warning restore 618
+            }
         }
 
         void SetIsSecurePage(bool secure)

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Data.OleDb;
 using System.Data;
 using System.IO;
@@ -62,9 +63,7 @@ namespace Ixdalio.WPF.Windows.MSSearchDB
             {
                 if (drive.DriveType == DriveType.Removable && drive.IsReady)
                 {
-                    // A folder that cannot be read makes GetFiles throw, and nothing in this
-                    // method catches that.
-                    FileInfo[] files = drive.RootDirectory.GetFiles("*", SearchOption.AllDirectories);
+                    List<FileInfo> files = GetReadableFiles(drive.RootDirectory);
                     foreach (FileInfo file in files)
                     {
                         String extension = Path.GetExtension(file.Name);
@@ -90,6 +89,27 @@ namespace Ixdalio.WPF.Windows.MSSearchDB
                 }
             }
             return items;
+        }
+
+        /// <summary>
+        /// Lists the files in a folder and every folder below it, skipping a folder that cannot be
+        /// read, such as a drive's System Volume Information.
+        /// </summary>
+        private static List<FileInfo> GetReadableFiles(DirectoryInfo folder)
+        {
+            List<FileInfo> files = new List<FileInfo>();
+            try
+            {
+                files.AddRange(folder.GetFiles());
+                foreach (DirectoryInfo subFolder in folder.GetDirectories())
+                {
+                    files.AddRange(GetReadableFiles(subFolder));
+                }
+            }
+            catch (UnauthorizedAccessException)
+            {
+            }
+            return files;
         }
 
         /// <summary>
@@ -179,6 +199,11 @@ namespace Ixdalio.WPF.Windows.MSSearchDB
             {
                 Console.WriteLine(e.Message);
             }
+            finally
+            {
+                // Closing the connection also releases the command made on it.
+                cnn.Close();
+            }
             LogFile.LogLine("DesktopSearch::Query", "End");
             return items;
         }
@@ -189,10 +214,10 @@ namespace Ixdalio.WPF.Windows.MSSearchDB
         /// </summary>
         private void ReadFullInfo(FileItems items, OleDbDataReader reader, QueryOptions options, int valueCount)
         {
-            // GetString throws on a DBNull extension or url. The throw happens outside the try
-            // below, so it reaches the catch in Query and ends the whole read.
-            String extension = reader.GetString(4);
-            String path = reader.GetString(2);
+            // A DBNull extension or url reads as empty instead of throwing, so the read of the
+            // later rows goes on.
+            String extension = reader.GetValue(4).ToString();
+            String path = reader.GetValue(2).ToString();
             String urlFilePrefixType = "file:";
 
             // NOTE: We want to skip Shortcuts

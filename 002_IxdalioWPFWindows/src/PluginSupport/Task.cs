@@ -264,6 +264,11 @@ namespace Ixdalio.WPF.Windows.PluginSupport
                 String executable = Environment.ExpandEnvironmentVariables(this.Command);
                 System.Diagnostics.Process p = System.Diagnostics.Process.Start(executable, this.CommandParameters);
                 success = (p != null);
+                if (success)
+                {
+                    // The process runs on; only this handle to it is released.
+                    p.Dispose();
+                }
             }
             catch
             {

@@ -70,6 +70,9 @@ namespace Ixdalio.WPF.Win32
         [DllImport("kernel32.dll", CharSet = CharSet.Unicode)]
         public static extern uint GetPrivateProfileString(string lpAppName, string lpKeyName, string lpDefault, StringBuilder lpReturnedString, uint nSize, string lpFileName);
 
+        [DllImport("kernel32.dll")]
+        public static extern bool CloseHandle(IntPtr hObject);
+
         [DllImport("hhctrl.ocx", CharSet = CharSet.Unicode, EntryPoint = "HtmlHelpW")]
         public static extern IntPtr HtmlHelp(IntPtr hwndCaller, string pszFile, uint uCommand, uint dwData);
 
