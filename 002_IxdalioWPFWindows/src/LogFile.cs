@@ -72,21 +72,18 @@ namespace Ixdalio.WPF.Windows
                 using (FileStream file = _logFile.Open(FileMode.Append, FileAccess.Write, FileShare.ReadWrite))
                 {
                     StreamWriter strm = new StreamWriter(file);
-                    String text2 = String.Format("{0} : {1} {2} - {3}", DateTime.Now.ToString("MM/dd/yyyy h:mm:ss:ff"), function, text, e.Message);
-                    strm.WriteLine(text2);
+                    strm.WriteLine(String.Format("{0} : {1} {2} - {3}", DateTime.Now.ToString("MM/dd/yyyy h:mm:ss:ff"), function, text, e.Message));
 
                     Exception inner = e.InnerException;
                     int depth = 0;
                     if (e.TargetSite != null)
                     {
-                        String method = String.Format("Method Name: {0}", e.TargetSite.Name);
-                        strm.WriteLine(method);
+                        strm.WriteLine(String.Format("Method Name: {0}", e.TargetSite.Name));
                     }
 
                     if (inner == null)
                     {
-                        String text3 = String.Format("Call Stack: {0}", e.StackTrace);
-                        strm.WriteLine(text3);
+                        strm.WriteLine(String.Format("Call Stack: {0}", e.StackTrace));
                     }
                     else
                     {
@@ -97,14 +94,12 @@ namespace Ixdalio.WPF.Windows
                             // Each nesting level indents two more spaces, so the third inner
                             // exception gets six spaces.
                             spaces.Append(' ', depth * 2);
-                            String text3 = String.Format("{0}Inner Exception: {1}", spaces.ToString(), inner.Message);
-                            strm.WriteLine(text3);
+                            strm.WriteLine(String.Format("{0}Inner Exception: {1}", spaces.ToString(), inner.Message));
                             Exception prev = inner;
                             inner = inner.InnerException;
                             if (inner == null)
                             {
-                                String text4 = String.Format("{0}Call Stack: {1}", spaces.ToString(), prev.StackTrace);
-                                strm.WriteLine(text4);
+                                strm.WriteLine(String.Format("{0}Call Stack: {1}", spaces.ToString(), prev.StackTrace));
                             }
                         }
                     }

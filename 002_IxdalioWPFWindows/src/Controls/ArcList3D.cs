@@ -256,7 +256,7 @@ namespace Ixdalio.WPF.Windows.Controls
 
                     bool foundEdge = false;
 
-                    //Change the right hand side's mov states if powwer shuttle is moving right
+                    //Change the right hand side's mov states if the shuttle is moving right
                     if (ViewportSelectedIndex + i <
                         _VisualModel3DList.Children.Count
                         && SelectedIndex + i < Count)
@@ -279,7 +279,7 @@ namespace Ixdalio.WPF.Windows.Controls
                         foundEdge = true;
                     }
 
-                    //Change the left hand side's mov states if powwer shuttle is moving left
+                    //Change the left hand side's mov states if the shuttle is moving left
                     if (ViewportSelectedIndex - i >= 0
                         && SelectedIndex - i >= 0)
                     {

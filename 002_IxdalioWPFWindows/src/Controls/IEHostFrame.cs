@@ -38,7 +38,7 @@ namespace Ixdalio.WPF.Windows.Controls
         private enum MiscCommandTarget { Find = 1, ViewSource = 2, Options = 3, Undo = 43 }
 
         [DllImport("BrowserHelper.dll")]
-        static extern int GetBrowserFromIEProcess([In]ref PROCESS_INFORMATION procInfo, [MarshalAs(UnmanagedType.Interface)]out object brower);
+        static extern int GetBrowserFromIEProcess([In]ref PROCESS_INFORMATION procInfo, [MarshalAs(UnmanagedType.Interface)]out object browser);
 
         [DllImport("BrowserHelper.dll")]
         static extern void GetSafeDocumentTitle([In][MarshalAs(UnmanagedType.Interface)]object browser,
@@ -449,10 +449,10 @@ namespace Ixdalio.WPF.Windows.Controls
             // are both needed before _Browser is replaced. Otherwise a zero handle is returned.
             if (hresult == 0)
             {
-                object brower;
-                if (GetBrowserFromIEProcess(ref procInfo, out brower ) == 0 )
+                object browser;
+                if (GetBrowserFromIEProcess(ref procInfo, out browser ) == 0 )
                 {
-                    _Browser = brower as SHDocVw.IWebBrowser2;
+                    _Browser = browser as SHDocVw.IWebBrowser2;
                     _Browser.Visible = false;
                     // Give IE a little time to work
                     Thread.Sleep(500);
@@ -592,13 +592,13 @@ namespace Ixdalio.WPF.Windows.Controls
 
         static void OnOpticalZoomChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
-            IEHostFrame f = d as IEHostFrame;
+            IEHostFrame frame = d as IEHostFrame;
             // The value is a percentage, default 100. Changes made while no browser exists are not
             // sent.
-            object arg1 = f.OpticalZoom;
+            object arg1 = frame.OpticalZoom;
             object arg2 = null;
 
-            SHDocVw.IWebBrowser2 webBrowser = f._Browser;
+            SHDocVw.IWebBrowser2 webBrowser = frame._Browser;
 
             // DONTPROMPTUSER applies the zoom without any dialog.
             if (webBrowser != null)

@@ -478,7 +478,7 @@ namespace Ixdalio.WPF.Windows.Controls
             set { this.SetValue(List3D.SpacingFromCenterItemProperty, value); }
         }
 
-        public static readonly DependencyProperty SpacingFromCenterItemProperty = DependencyProperty.Register("SpacingFromCenterItem", typeof(double), typeof(Ixdalio.WPF.Windows.Controls.List3D), new FrameworkPropertyMetadata(((double)(0.2)), FrameworkPropertyMetadataOptions.AffectsMeasure));
+        public static readonly DependencyProperty SpacingFromCenterItemProperty = DependencyProperty.Register("SpacingFromCenterItem", typeof(double), typeof(Ixdalio.WPF.Windows.Controls.List3D), new FrameworkPropertyMetadata(0.2, FrameworkPropertyMetadataOptions.AffectsMeasure));
 
 
         //
@@ -488,7 +488,7 @@ namespace Ixdalio.WPF.Windows.Controls
             set { this.SetValue(List3D.SpacingBetweenItemsProperty, value); }
         }
 
-        public static readonly DependencyProperty SpacingBetweenItemsProperty = DependencyProperty.Register("SpacingBetweenItems", typeof(double), typeof(Ixdalio.WPF.Windows.Controls.List3D), new FrameworkPropertyMetadata(((double)(0.2)), FrameworkPropertyMetadataOptions.AffectsMeasure));
+        public static readonly DependencyProperty SpacingBetweenItemsProperty = DependencyProperty.Register("SpacingBetweenItems", typeof(double), typeof(Ixdalio.WPF.Windows.Controls.List3D), new FrameworkPropertyMetadata(0.2, FrameworkPropertyMetadataOptions.AffectsMeasure));
 
 
         //
@@ -498,7 +498,7 @@ namespace Ixdalio.WPF.Windows.Controls
             set { this.SetValue(List3D.ItemsAngleProperty, value); }
         }
 
-        public static readonly DependencyProperty ItemsAngleProperty = DependencyProperty.Register("ItemsAngle", typeof(double), typeof(Ixdalio.WPF.Windows.Controls.List3D), new FrameworkPropertyMetadata(((double)(70)), FrameworkPropertyMetadataOptions.AffectsMeasure));
+        public static readonly DependencyProperty ItemsAngleProperty = DependencyProperty.Register("ItemsAngle", typeof(double), typeof(Ixdalio.WPF.Windows.Controls.List3D), new FrameworkPropertyMetadata(70.0, FrameworkPropertyMetadataOptions.AffectsMeasure));
 
 
         //
@@ -922,9 +922,9 @@ namespace Ixdalio.WPF.Windows.Controls
                 indexValue = list.IndexOf(item);
             }
             //Should not show up , but just in case
-            else if (CollectionViewSource.GetDefaultView(this.ItemsSource) is CollectionView collecitonView)
+            else if (CollectionViewSource.GetDefaultView(this.ItemsSource) is CollectionView collectionView)
             {
-                indexValue = collecitonView.IndexOf(item);
+                indexValue = collectionView.IndexOf(item);
             }
 
             return indexValue;
@@ -957,9 +957,9 @@ namespace Ixdalio.WPF.Windows.Controls
                 }
             }
             //Should not show up , but just in case
-            else if (CollectionViewSource.GetDefaultView(this.ItemsSource) is CollectionView collecitonView && index < collecitonView.Count)
+            else if (CollectionViewSource.GetDefaultView(this.ItemsSource) is CollectionView collectionView && index < collectionView.Count)
             {
-                item = collecitonView.GetItemAt(index);
+                item = collectionView.GetItemAt(index);
             }
 
             return item;

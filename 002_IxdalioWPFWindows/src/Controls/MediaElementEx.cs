@@ -74,22 +74,21 @@ namespace Ixdalio.WPF.Windows.Controls
         {
             // The cast assumes the callback only fires for this type, which the registration
             // guarantees.
-            MediaElementPlayer me = d as MediaElementPlayer;
-            bool readTagInfo = me.ReadTagInfo;
-            if (me.Source != null)
+            MediaElementPlayer player = d as MediaElementPlayer;
+            if (player.Source != null)
             {
-                me._MediaElement.Source = me.Source;
-                me.Play();
+                player._MediaElement.Source = player.Source;
+                player.Play();
             }
             else
             {
-                me._MediaElement.Close();
-                me._PlaybackTimer.Stop();
-                me.SetPlayState(PlayState.NoMedia);
-                if (me._BufferingStarted)
+                player._MediaElement.Close();
+                player._PlaybackTimer.Stop();
+                player.SetPlayState(PlayState.NoMedia);
+                if (player._BufferingStarted)
                 {
-                    me.RaiseEvent(new RoutedEventArgs(MediaElementPlayer.BufferingEndedEvent, me));
-                    me._BufferingStarted = false;
+                    player.RaiseEvent(new RoutedEventArgs(MediaElementPlayer.BufferingEndedEvent, player));
+                    player._BufferingStarted = false;
                 }
             }
         }
@@ -133,10 +132,10 @@ namespace Ixdalio.WPF.Windows.Controls
         private static void OnVolumeChanged(DependencyObject d,
             DependencyPropertyChangedEventArgs e)
         {
-            MediaElementPlayer MtV = d as MediaElementPlayer;
+            MediaElementPlayer player = d as MediaElementPlayer;
             // Pushes the new value down to the inner element; without this, setting Volume on the
             // control would have no audible effect.
-            MtV._MediaElement.Volume = (double)MtV.GetValue(VolumeProperty);
+            player._MediaElement.Volume = (double)player.GetValue(VolumeProperty);
         }
         #endregion
         #region IsMuted Property
@@ -149,13 +148,13 @@ namespace Ixdalio.WPF.Windows.Controls
         private static void OnIsMutedChanged(DependencyObject d,
               DependencyPropertyChangedEventArgs e)
         {
-            MediaElementPlayer pc = d as MediaElementPlayer;
+            MediaElementPlayer player = d as MediaElementPlayer;
 
             // Before initialization the change is not forwarded here; EndInit hands the value set
             // until then to the inner element.
-            if (pc.IsInitialized)
+            if (player.IsInitialized)
             {
-                pc._MediaElement.IsMuted = (bool)pc.GetValue(IsMutedProperty);
+                player._MediaElement.IsMuted = (bool)player.GetValue(IsMutedProperty);
             }
         }
 

@@ -8,12 +8,12 @@ namespace Ixdalio.WPF.Windows.Controls
     /// </summary>
     public class MediaFailedRoutedEventArgs : RoutedEventArgs
     {
-        private Exception _e;
+        private Exception _Exception;
         public MediaFailedRoutedEventArgs(RoutedEvent routedEvent, Exception e, object sender) : base(routedEvent, sender)
         {
-            _e = e;
+            _Exception = e;
         }
 
-        public Exception Exception { get { return (_e); } }
+        public Exception Exception { get { return (_Exception); } }
     }
 }

@@ -28,7 +28,7 @@ namespace Ixdalio.WPF.Windows.Controls
         /// <summary>
         /// Whether the mediaElement has been openned.
         /// </summary>
-        private bool _MediaOpenned;
+        private bool _MediaOpened;
 
         /// <summary>
         /// Whether playback has been started.
@@ -66,7 +66,7 @@ namespace Ixdalio.WPF.Windows.Controls
             _Timer.IsEnabled = false;
             _Timer.Tick += _Timer_Tick;
 
-            _MediaOpenned = false;
+            _MediaOpened = false;
             _PlayHasStarted = false;
 
             _MediaElementParent = new Grid();
@@ -92,10 +92,10 @@ namespace Ixdalio.WPF.Windows.Controls
 
         void _MediaElement_MediaOpened(object sender, RoutedEventArgs e)
         {
-            _MediaOpenned = true;
+            _MediaOpened = true;
 
             // A pause requested before the media opened was ignored by OnIsPausedChanged, since
-            // that handler waits for _MediaOpenned. So once the media opens after playback has
+            // that handler waits for _MediaOpened. So once the media opens after playback has
             // started, the pause event is raised again to bring the storyboard into line with
             // IsPaused.
             if (_PlayHasStarted)
@@ -309,7 +309,7 @@ namespace Ixdalio.WPF.Windows.Controls
             MediaTimelineElement player = d as MediaTimelineElement;
 
             // don't pause unless initialied and the MediaElement has loaded (changing property during load causes issues)
-            if ((player.IsInitialized == true) && (player._MediaOpenned == true))
+            if ((player.IsInitialized == true) && (player._MediaOpened == true))
             {
                 player.PauseOrResume();
             }
@@ -417,13 +417,13 @@ namespace Ixdalio.WPF.Windows.Controls
         }
 
         /// <summary>
-        /// Bubble Media Openned event 
+        /// Bubble Media Opened event 
         /// </summary>
         public static readonly RoutedEvent MediaOpenedEvent = EventManager.RegisterRoutedEvent("MediaOpened", RoutingStrategy.Bubble,
             typeof(RoutedEventHandler), typeof(MediaTimelineElement));
 
         /// <summary>
-        /// CLR Wrapper for Media Openned
+        /// CLR Wrapper for Media Opened
         /// </summary>
         public event RoutedEventHandler MediaOpened
         {
@@ -465,13 +465,13 @@ namespace Ixdalio.WPF.Windows.Controls
         }
 
         /// <summary>
-        /// Clears the Media Staff if needed
+        /// Clears the media if needed
         /// </summary>
         private void ClearMediaIfNeeded()
         {
             // This is reset on every path, so pause and resume requests are ignored until the next
             // MediaOpened.
-            _MediaOpenned = false;
+            _MediaOpened = false;
 
             // The stop event only has a listener once the triggers exist and playback has begun.
             // Otherwise a start may still be pending on the timer, and disabling it keeps that

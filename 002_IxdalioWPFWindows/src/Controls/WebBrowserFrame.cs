@@ -310,7 +310,7 @@ namespace Ixdalio.WPF.Windows.Controls
         protected override Visual GetVisualChild(int index)
         {
             // VisualChildrenCount is always 1, so only index 0 is valid.
-            if (index != 0) { throw new ArgumentOutOfRangeException("index", index, "WizardFrame.GetVisualChild index is out of range"); }
+            if (index != 0) { throw new ArgumentOutOfRangeException("index", index, "WebBrowserFrame.GetVisualChild index is out of range"); }
             return _WebBrowserHost;
         }
 

@@ -239,7 +239,7 @@ namespace Ixdalio.WPF.Windows.MSSearchDB
                                             // 4000x3000 gives 240x180 and a scale of 0.06 on both
                                             // axes.
                                             int width = 240;
-                                            int height = (int)((imgFrame.PixelHeight * width) / imgFrame.PixelWidth);
+                                            int height = (imgFrame.PixelHeight * width) / imgFrame.PixelWidth;
                                             double scaleX = width / (double)imgFrame.PixelWidth;
                                             double scaleY = height / (double)imgFrame.PixelHeight;
 

@@ -7,7 +7,7 @@ namespace Ixdalio.WPF.Windows.Helpers
     /// <summary>
     /// Enumerator over an empty sequence. MoveNext always returns false and Current always throws.
     /// </summary>
-    public class NoItemsEmumerator : IEnumerator
+    public class NoItemsEnumerator : IEnumerator
     {
         public object Current
         {
