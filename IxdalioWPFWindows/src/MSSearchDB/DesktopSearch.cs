@@ -186,8 +186,8 @@ namespace Ixdalio.WPF.Windows.MSSearchDB
                 // Only fixed strings are formatted into the SQL, so no caller input reaches the
                 // query text.
                 String selectSQL = String.Format("SELECT {0} from SYSTEMINDEX where {1}", columnsToSelect, kindQuery);
-                OleDbCommand mycommand = new OleDbCommand(selectSQL, cnn);
-                using (OleDbDataReader reader = mycommand.ExecuteReader())
+                OleDbCommand command = new OleDbCommand(selectSQL, cnn);
+                using (OleDbDataReader reader = command.ExecuteReader())
                 {
                     while (reader.Read())
                     {
