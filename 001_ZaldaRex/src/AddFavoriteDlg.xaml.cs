@@ -103,13 +103,13 @@ namespace ZaldaRex
                 _FoldersCombobox.ItemsSource = _FavoriteDirs;
 
                 //Now select the newly created folder
-                foreach (FavoriteDir favDir2 in _FavoriteDirs)
+                foreach (FavoriteDir createdDir in _FavoriteDirs)
                 {
                     // Paths are compared case-insensitively, as Windows paths are. If no entry
                     // matches, the combo box is left with no selection.
-                    if (favDir2.FolderPath.Equals(createFolderDlg.FolderPath, StringComparison.CurrentCultureIgnoreCase))
+                    if (createdDir.FolderPath.Equals(createFolderDlg.FolderPath, StringComparison.CurrentCultureIgnoreCase))
                     {
-                        _FoldersCombobox.SelectedItem = favDir2;
+                        _FoldersCombobox.SelectedItem = createdDir;
                         break;
                     }
                 }
@@ -142,7 +142,7 @@ namespace ZaldaRex
             
             if( _NameTextbox.Text.IndexOfAny(System.IO.Path.GetInvalidFileNameChars()) >= 0 )
             {
-                // this Sting is created in an event where we can use TryFindResource instead of FindResource
+                // this String is created in an event where we can use TryFindResource instead of FindResource
                 // The dialog stays open so the name can be corrected.
                 MessageBox.Show(this, (string)this.TryFindResource("StrInvalidChars"), Application.Current.MainWindow.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }

@@ -71,7 +71,7 @@ namespace ZaldaRex
             _HomeAddMediaBtn.Click += new RoutedEventHandler(_HomeAddMediaBtn_Click);
 
             _OrbWhatsThis.Click += new RoutedEventHandler(_OrbWhatsThis_Click);
-            _RememeberMeChkbox.Unchecked += new RoutedEventHandler(_RememeberMeChkbox_Unchecked);
+            _RememberMeChkbox.Unchecked += new RoutedEventHandler(_RememberMeChkbox_Unchecked);
             _AutoLoginChkbox.Checked += new RoutedEventHandler(_AutoLoginChkbox_Checked);
             _LoginOrbBtn.Click += new RoutedEventHandler(_LoginOrbBtn_Click);
 
@@ -464,7 +464,7 @@ namespace ZaldaRex
             if (settingsDlg.WasOkClicked)
             {
                 _AutoLoginChkbox.IsChecked = Settings.Default.AutoOrbLogin;
-                _RememeberMeChkbox.IsChecked = Settings.Default.RememberOrbLogin;
+                _RememberMeChkbox.IsChecked = Settings.Default.RememberOrbLogin;
 
                 RefreshFilter();
 

@@ -63,12 +63,12 @@ namespace ZaldaRex
         // Pumps pending window messages after the dialog closes and before the selected files are
         // processed.
         System.Windows.Forms.Application.DoEvents();
-        ViewState chkViewState;
+        ViewState openedViewState;
         string[] passThroughFiles;
-        DetermineViewAndFiles(ofd.FilePaths, out chkViewState, out passThroughFiles);
+        DetermineViewAndFiles(ofd.FilePaths, out openedViewState, out passThroughFiles);
         // When nothing was recognised, passThroughFiles is null; it is only read in the else
         // branch.
-        if (chkViewState == ViewState.None)
+        if (openedViewState == ViewState.None)
         {
           MessageBox.Show(this, (String)TryFindResource("StrFileNotSupported"),
               Application.Current.MainWindow.Title, MessageBoxButton.OK, MessageBoxImage.Information);
@@ -77,13 +77,13 @@ namespace ZaldaRex
         {
           FindKind fk = default(FindKind);
           BitmapSource SearchIcon = null;
-          switch (chkViewState)
+          switch (openedViewState)
           {
             case ViewState.Music:
               fk = FindKind.Audio;
               // Assigning SelectedItem raises _CategoriesList_SelectionChanged, which switches the
               // view to match the opened files.
-              if (chkViewState != _ViewState)
+              if (openedViewState != _ViewState)
               {
                 _CategoriesList.SelectedItem = ((Categories)_CategoriesList.Items.SourceCollection).FindByKey("music");
               }
@@ -91,7 +91,7 @@ namespace ZaldaRex
               break;
             case ViewState.Photo:
               fk = FindKind.Photo;
-              if (chkViewState != _ViewState)
+              if (openedViewState != _ViewState)
               {
                 _CategoriesList.SelectedItem = ((Categories)_CategoriesList.Items.SourceCollection).FindByKey("photo");
               }
@@ -99,7 +99,7 @@ namespace ZaldaRex
               break;
             case ViewState.Video:
               fk = FindKind.Video;
-              if (chkViewState != _ViewState)
+              if (openedViewState != _ViewState)
               {
                 _CategoriesList.SelectedItem = ((Categories)_CategoriesList.Items.SourceCollection).FindByKey("video");
               }
@@ -110,20 +110,20 @@ namespace ZaldaRex
           QueryOptions co = new QueryOptions(fk, SearchIcon, 150, QueryFlags.UseNativeThumbnails, null);
 
           // Files opened earlier are replaced, not added to.
-          _UserOpennedItems.Clear();
-          _UserOpennedItemsView = null;
+          _UserOpenedItems.Clear();
+          _UserOpenedItemsView = null;
           foreach (string fp in passThroughFiles)
           {
-            _UserOpennedItems.Add(new FileItem(fp, co));
+            _UserOpenedItems.Add(new FileItem(fp, co));
           }
-          if (_UserOpennedItems.Count > 0)
+          if (_UserOpenedItems.Count > 0)
           {
-            _UserOpennedItemsView = new ListCollectionView(_UserOpennedItems);
+            _UserOpenedItemsView = new ListCollectionView(_UserOpenedItems);
             // Audio files play straight away as a track list and the category list is emptied.
             // Photos and videos open at the first file instead.
             if (fk == FindKind.Audio)
             {
-              _TrackListing.DataContext = new TrackListingData(new GroupData(null, null, null, DefaultIcon.UnknownMusic), _UserOpennedItems);
+              _TrackListing.DataContext = new TrackListingData(new GroupData(null, null, null, DefaultIcon.UnknownMusic), _UserOpenedItems);
               Storyboard sb = TryFindResource("ShowTrackListingTimeline") as Storyboard;
               sb.Begin(this);
               _TrackListing.Play(true);
@@ -132,12 +132,12 @@ namespace ZaldaRex
             else
             {
               SetupViewForAllFiles();
-              FileSelected(_UserOpennedItems[0]);
+              FileSelected(_UserOpenedItems[0]);
             }
           }
           else
           {
-            _UserOpennedItemsView = null;
+            _UserOpenedItemsView = null;
           }
         }
       }

@@ -561,10 +561,10 @@ namespace ZaldaRex
         {
             ListCollectionView collectionView = null;
 
-            // If the UserOpennedItems is set, always use that.
-            if (_UserOpennedItemsView != null)
+            // If the UserOpenedItems is set, always use that.
+            if (_UserOpenedItemsView != null)
             {
-                collectionView = _UserOpennedItemsView;
+                collectionView = _UserOpenedItemsView;
             }
             else
             {

@@ -24,8 +24,8 @@ namespace ZaldaRex
         private void UpdateCategoryContent()
         {
             LogFile.LogLine("UpdateCategoryContent", "Begin");
-            _UserOpennedItems.Clear();
-            _UserOpennedItemsView = null;
+            _UserOpenedItems.Clear();
+            _UserOpenedItemsView = null;
 
             if ((_ViewState == ViewState.Home) ||
                 (_SubViewState == SubViewState.None))
@@ -193,7 +193,7 @@ namespace ZaldaRex
 
         private void _AutoLoginChkbox_Checked(object sender, RoutedEventArgs e)
         {
-            _RememeberMeChkbox.IsChecked = true;
+            _RememberMeChkbox.IsChecked = true;
         }
 
         private void _OrbWhatsThis_Click(object sender, RoutedEventArgs e)
@@ -275,9 +275,9 @@ namespace ZaldaRex
                     if (!automaticLogin)
                     {
                         Settings.Default.AutoOrbLogin = _AutoLoginChkbox.IsChecked.GetValueOrDefault() && _AutoLoginChkbox.IsChecked.HasValue;
-                        Settings.Default.RememberOrbLogin = _RememeberMeChkbox.IsChecked.GetValueOrDefault() && _RememeberMeChkbox.IsChecked.HasValue;
+                        Settings.Default.RememberOrbLogin = _RememberMeChkbox.IsChecked.GetValueOrDefault() && _RememberMeChkbox.IsChecked.HasValue;
 
-                        if (_RememeberMeChkbox.IsChecked.GetValueOrDefault() && _RememeberMeChkbox.IsChecked.HasValue)
+                        if (_RememberMeChkbox.IsChecked.GetValueOrDefault() && _RememberMeChkbox.IsChecked.HasValue)
                         {
                             Settings.Default.Username = _OrbUsernameTextBox.Text;
                             Settings.Default.Password = _OrbPasswordTextBox.Password;
@@ -331,7 +331,7 @@ namespace ZaldaRex
             Cursor = null;
         }
 
-        private void _RememeberMeChkbox_Unchecked(object sender, RoutedEventArgs e)
+        private void _RememberMeChkbox_Unchecked(object sender, RoutedEventArgs e)
         {
             _AutoLoginChkbox.IsChecked = false;
         }
@@ -789,9 +789,9 @@ namespace ZaldaRex
             switch (_PlayingVideoSubViewSource)
             {
                 case SubViewState.Local:
-                    if (_UserOpennedItemsView != null)
+                    if (_UserOpenedItemsView != null)
                     {
-                        currentView = _UserOpennedItemsView;
+                        currentView = _UserOpenedItemsView;
                     }
                     else
                     {
@@ -799,9 +799,9 @@ namespace ZaldaRex
                     }
                     break;
                 case SubViewState.RecordedTV:
-                    if (_UserOpennedItemsView != null)
+                    if (_UserOpenedItemsView != null)
                     {
-                        currentView = _UserOpennedItemsView;
+                        currentView = _UserOpenedItemsView;
                     }
                     else
                     {

@@ -31,8 +31,8 @@ namespace ZaldaRex
         private WindowState _PreviousWindowState = WindowState.Normal;
 
         private Orb _Orb;
-        private List<Ixdalio.WPF.Windows.MSSearchDB.FileItem> _UserOpennedItems = null;
-        private ListCollectionView _UserOpennedItemsView = null;
+        private List<Ixdalio.WPF.Windows.MSSearchDB.FileItem> _UserOpenedItems = null;
+        private ListCollectionView _UserOpenedItemsView = null;
 
         private bool _ShowingFullScreenControls = false;
         private System.Windows.Point _PreviousMousePoint = new System.Windows.Point();
@@ -186,7 +186,7 @@ namespace ZaldaRex
             ToolTipService.SetShowOnDisabled(_ForwardBtn, true);
 
             _AutoLoginChkbox.IsChecked = Properties.Settings.Default.AutoOrbLogin;
-            _RememeberMeChkbox.IsChecked = Properties.Settings.Default.RememberOrbLogin;
+            _RememberMeChkbox.IsChecked = Properties.Settings.Default.RememberOrbLogin;
             
             _Orb.OrbLoginFinished += new ZaldaRex.Orb.OrbLoginFinishedHandler(_Orb_OrbLoginFinished);
 
@@ -239,7 +239,7 @@ namespace ZaldaRex
                 }
             }
 
-            _UserOpennedItems = new List<Ixdalio.WPF.Windows.MSSearchDB.FileItem>();
+            _UserOpenedItems = new List<Ixdalio.WPF.Windows.MSSearchDB.FileItem>();
 
             // Selecting the first category may raise selection handlers. SetupEventHandlers runs
             // later, so only handlers wired in the XAML fire here.

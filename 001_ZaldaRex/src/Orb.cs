@@ -35,8 +35,8 @@ namespace ZaldaRex
         public delegate void OrbLoginFinishedHandler(OrbLoginResult result, Object callbackData);
         public event OrbLoginFinishedHandler OrbLoginFinished = null;
 
-        public delegate void OrbErrorOccuredHandler(OrbOperationResult result);
-        public event OrbErrorOccuredHandler OrbErrorOccured = null;
+        public delegate void OrbErrorOccurredHandler(OrbOperationResult result);
+        public event OrbErrorOccurredHandler OrbErrorOccurred = null;
 
         public delegate void OrbGuideUpdateStartedHandler();
         public event OrbGuideUpdateStartedHandler OrbGuideUpdateStarted = null;
@@ -678,9 +678,9 @@ namespace ZaldaRex
 
             if (result != OrbOperationResult.Success)
             {
-                if (this.OrbErrorOccured != null)
+                if (this.OrbErrorOccurred != null)
                 {
-                    this.OrbErrorOccured(result);
+                    this.OrbErrorOccurred(result);
                 }
             }
         }

@@ -13,8 +13,8 @@ namespace ZaldaRex
     /// </summary>
     public class OrbFileItem : OrbItem, Ixdalio.WPF.Windows.MSSearchDB.IFileItem
     {
-        public delegate void OrbErrorOccuredHandler(OrbOperationResult result);
-        public event OrbErrorOccuredHandler OrbErrorOccured;
+        public delegate void OrbErrorOccurredHandler(OrbOperationResult result);
+        public event OrbErrorOccurredHandler OrbErrorOccurred;
         delegate void SetupTimerHandler();
         OrbFileInfo _Info;
         string _Name, _Description;

@@ -179,17 +179,17 @@ namespace ZaldaRex
                 _TrackList.SelectedIndex = 0;
             }
 
-            // With no selection, including an empty list, item2Play is null and StartPlay is not
+            // With no selection, including an empty list, itemToPlay is null and StartPlay is not
             // raised.
-            IFileItem item2Play = _TrackList.SelectedItem as IFileItem;
-            if (item2Play != null)
+            IFileItem itemToPlay = _TrackList.SelectedItem as IFileItem;
+            if (itemToPlay != null)
             {
                 // When the start item is already current, MoveCurrentTo raises no CurrentChanged,
                 // so the icon must be set directly.
-                if (item2Play != PlayingTrackItems.CurrentItem)
+                if (itemToPlay != PlayingTrackItems.CurrentItem)
                 {
                     //Move to start item
-                    PlayingTrackItems.MoveCurrentTo(item2Play);
+                    PlayingTrackItems.MoveCurrentTo(itemToPlay);
                 }
                 else
                 {

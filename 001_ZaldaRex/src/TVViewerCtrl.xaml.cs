@@ -371,13 +371,13 @@ namespace ZaldaRex
         {
             if (d is TVViewerCtrl)
             {
-                TVViewerCtrl etmCtrl = d as TVViewerCtrl;
+                TVViewerCtrl viewer = d as TVViewerCtrl;
                 try
                 {
                     // only switch to local tv if the local tv is enabled
                     if ((bool)e.NewValue == true && Properties.Settings.Default.DisableLocalTV)
                         return;
-                    etmCtrl.OnIsLocalChanged((bool)e.OldValue, (bool)e.NewValue);
+                    viewer.OnIsLocalChanged((bool)e.OldValue, (bool)e.NewValue);
                 }
                 catch (Exception em)
                 {
@@ -400,10 +400,10 @@ namespace ZaldaRex
         {
             if (d is TVViewerCtrl)
             {
-                TVViewerCtrl etmCtrl = d as TVViewerCtrl;
+                TVViewerCtrl viewer = d as TVViewerCtrl;
                 try
                 {
-                    etmCtrl.OnEnableTVChanged((bool)e.OldValue, (bool)e.NewValue);
+                    viewer.OnEnableTVChanged((bool)e.OldValue, (bool)e.NewValue);
                 }
                 catch (Exception em)
                 {
@@ -426,8 +426,8 @@ namespace ZaldaRex
         {
             if (d is TVViewerCtrl)
             {
-                TVViewerCtrl etmCtrl = d as TVViewerCtrl;
-                etmCtrl.OnViewModeChanged((ViewMode)e.OldValue, (ViewMode)e.NewValue);
+                TVViewerCtrl viewer = d as TVViewerCtrl;
+                viewer.OnViewModeChanged((ViewMode)e.OldValue, (ViewMode)e.NewValue);
             }
         }
 

@@ -358,12 +358,12 @@ namespace ZaldaRex.Properties
             }
 
 			// If the Language is a tag (en-US), determine what the language part is
-			int hypenPos = _Language.IndexOf( '-' );
+			int hyphenPos = _Language.IndexOf( '-' );
 			// "en-US" gives "en". A tag without a hyphen, or with one at position 0, is used
 			// whole.
-			if (hypenPos > 0)
+			if (hyphenPos > 0)
 			{
-				_PrimaryLanguage = _Language.Substring( 0, hypenPos );
+				_PrimaryLanguage = _Language.Substring( 0, hyphenPos );
 			}
 			else
 			{
