@@ -695,9 +695,9 @@ namespace ZaldaRex
             this.PlayerState = global::ZaldaRex.PlayerState.SmallVideo;
           }
           _WebBrowser.CurrentUrl = Properties.Settings.Default.GetRedirectURL(t.Key);
-          // Index 1 of the category list is assumed to be the web category. Selecting it runs
-          // _CategoriesList_SelectionChanged, which shows the web viewer.
-          _CategoriesList.SelectedIndex = 1;
+          // Selecting the web category runs _CategoriesList_SelectionChanged, which shows the web
+          // viewer.
+          _CategoriesList.SelectedIndex = (int)MainTab.Web;
           _WebBrowser.Focus();
         }
         else

@@ -291,14 +291,13 @@ namespace ZaldaRex
 
 
         /// <summary>
-        /// Index 1 of the categories list is taken to be the web view, which must be showing before
-        /// navigation to the support page.
+        /// The web view must be showing before navigation to the support page.
         /// </summary>
         void _OnlineSupportBtn_Click(object sender, RoutedEventArgs e)
         {
-            if (_CategoriesList.SelectedIndex != 1)
+            if (_CategoriesList.SelectedIndex != (int)MainTab.Web)
             {
-                _CategoriesList.SelectedIndex = 1;
+                _CategoriesList.SelectedIndex = (int)MainTab.Web;
             }
 
             _WebBrowser.Navigate(Settings.Default.GetRedirectURL(RedirectUrlType.ALESupport));

@@ -579,7 +579,7 @@ namespace ZaldaRex
         private void AdjustForLargeFontsIfNeeded()
         {
             IntPtr hwnd = Win32Methods.GetDC(IntPtr.Zero);
-            double dpiScaleX = (double)Win32Methods.GetDeviceCaps(hwnd, GetDeviceCapsFlags.LOGPIXELSX) / 96.0;
+            double dpiScaleX = Win32Methods.GetDeviceCaps(hwnd, GetDeviceCapsFlags.LOGPIXELSX) / 96.0;
             Win32Methods.ReleaseDC(IntPtr.Zero, hwnd);
 
             if (dpiScaleX > 1)

@@ -15,7 +15,7 @@ namespace ZaldaRex
         public bool PreFilterMessage(ref Message m)
         {
             bool bHandled = false;
-            if (0x0100 == (int)m.Msg)   // WM_KEYDOWN
+            if (0x0100 == m.Msg)   // WM_KEYDOWN
             {
                 // The WParam of WM_KEYDOWN carries the virtual-key code, which the Keys values
                 // match.
