@@ -270,8 +270,7 @@ namespace Ixdalio.WPF.Windows.Controls
         /// </summary>
         internal void OnBrowserEvent(BrowserEvent eventType)
         {
-            BrowserEvent localEventType = eventType;
-            switch (localEventType)
+            switch (eventType)
             {
                 
                 case BrowserEvent.StatusTextChanged:
