@@ -65,13 +65,11 @@ namespace ZaldaRex
                 {
                     if (DefaultIcon == DefaultIcon.Folder)
                     {
-                        BitmapImage b = new BitmapImage( new Uri("pack://application:,,,/Resources/FolderIcon.png") );
-                        icon = b;
+                        icon = new BitmapImage( new Uri("pack://application:,,,/Resources/FolderIcon.png") );
                     }
                     else
                     {
-                        BitmapImage b = new BitmapImage( new Uri("pack://application:,,,/Resources/UnknownArtistAlbum.png") );
-                        icon = b;
+                        icon = new BitmapImage( new Uri("pack://application:,,,/Resources/UnknownArtistAlbum.png") );
                     }
 
                     // With a URL set, a loaded bitmap becomes the icon at once. One still
