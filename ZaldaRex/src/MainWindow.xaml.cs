@@ -66,7 +66,7 @@ namespace ZaldaRex
         private Ixdalio.WPF.Windows.PluginSupport.Category _TVToGoCategory = null;
 
         /// <summary>
-        /// RemovalableMedia category
+        /// RemovableMedia category
         /// </summary>
         private Ixdalio.WPF.Windows.PluginSupport.Category _RemovableMedia = null;
 
