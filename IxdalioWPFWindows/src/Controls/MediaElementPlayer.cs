@@ -190,8 +190,8 @@ namespace Ixdalio.WPF.Windows.Controls
             // to half a second.
             _PlaybackTimer.Interval = new TimeSpan(0, 0, 0, 0, 500);
             _PlaybackTimer.Tick += new System.EventHandler(_PlaybackTimer_Tick);
-            _MediaElement.MediaOpened +=new RoutedEventHandler(MediaElementEx_MediaOpened);
-            _MediaElement.MediaEnded += new RoutedEventHandler(MediaElementEx_MediaEnded);
+            _MediaElement.MediaOpened +=new RoutedEventHandler(_MediaElement_MediaOpened);
+            _MediaElement.MediaEnded += new RoutedEventHandler(_MediaElement_MediaEnded);
             _MediaElement.MediaFailed += new EventHandler<ExceptionRoutedEventArgs>(_MediaElement_MediaFailed);
             _MediaElement.BufferingStarted += new RoutedEventHandler(_MediaElement_BufferingStarted);
             _MediaElement.BufferingEnded +=new RoutedEventHandler(_MediaElement_BufferingEnded);
@@ -480,7 +480,7 @@ namespace Ixdalio.WPF.Windows.Controls
         /// On natural end the player is stopped and CurrentSeconds is refreshed right away rather
         /// than waiting for the next tick, so the final position is reported before MediaEnded.
         /// </summary>
-        void MediaElementEx_MediaEnded(object sender, RoutedEventArgs e)
+        void _MediaElement_MediaEnded(object sender, RoutedEventArgs e)
         {
             this.Stop();
             SetCurrentSeconds(this.Position.TotalSeconds);
@@ -491,7 +491,7 @@ namespace Ixdalio.WPF.Windows.Controls
         /// TotalSeconds is set only when the length is known; for media without a time span it
         /// keeps its previous value, 0 at first.
         /// </summary>
-        void MediaElementEx_MediaOpened(object sender, RoutedEventArgs e)
+        void _MediaElement_MediaOpened(object sender, RoutedEventArgs e)
         {
             SetCurrentSeconds(this.Position.TotalSeconds);
             if (this.NaturalDuration.HasTimeSpan)
