@@ -103,13 +103,13 @@ namespace ZaldaRex
                 _FoldersCombobox.ItemsSource = _FavoriteDirs;
 
                 //Now select the newly created folder
-                foreach (FavoriteDir createdDir in _FavoriteDirs)
+                foreach (FavoriteDir dir in _FavoriteDirs)
                 {
                     // Paths are compared case-insensitively, as Windows paths are. If no entry
                     // matches, the combo box is left with no selection.
-                    if (createdDir.FolderPath.Equals(createFolderDlg.FolderPath, StringComparison.CurrentCultureIgnoreCase))
+                    if (dir.FolderPath.Equals(createFolderDlg.FolderPath, StringComparison.CurrentCultureIgnoreCase))
                     {
-                        _FoldersCombobox.SelectedItem = createdDir;
+                        _FoldersCombobox.SelectedItem = dir;
                         break;
                     }
                 }
